@@ -1,0 +1,11 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// Prism event that carries an ActivePanelChangedEventArgs payload.
+    /// </summary>
+    public class ActivePanelChangedEvent : EventBase<ActivePanelChangedEvent, ActivePanelChangedEventArgs>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// Prism event that carries a DeleteTalkEventArgs payload.
+    /// </summary>
+    public class DeleteTalkEvent : EventBase<DeleteTalkEvent, DeleteTalkEventArgs>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// Prism event with an empty GotoTimeLineEventArgs payload.
+    /// </summary>
+    public class GotoTimeLineEvent : EventBase<GotoTimeLineEvent, GotoTimeLineEventArgs>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// Prism event that carries a NewMessageEventArgs payload.
+    /// </summary>
+    public class NewMessageEvent : EventBase<NewMessageEvent, NewMessageEventArgs>
+    {
+    }
+}

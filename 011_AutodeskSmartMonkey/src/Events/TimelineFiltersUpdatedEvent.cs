@@ -1,0 +1,11 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// Timeline filters updated event
+    /// </summary>
+    public class TimelineFiltersUpdatedEvent : EventBase<TimelineFiltersUpdatedEvent, TimelineFiltersUpdatedEventArgs>
+    {
+    }
+}

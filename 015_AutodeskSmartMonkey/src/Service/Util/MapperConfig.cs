@@ -1,0 +1,26 @@
+using System.Linq.Expressions;
+using AutoMapper;
+using Autodesk.SmartMonkey.Model.ViewModel;
+using Autodesk.SmartMonkey.Utility;
+
+namespace Autodesk.SmartMonkey.Service.Util
+{
+    public static class MapperConfig
+    {
+        /// <summary>
+        /// An invalid mapping configuration is only logged as a warning; startup continues and the
+        /// fault shows later at map time.
+        /// </summary>
+        public static void Initialize()
+        {
+            try
+            {
+                Mapper.AssertConfigurationIsValid();
+            }
+            catch (AutoMapperConfigurationException ex)
+            {
+                LogUtilities.LogWarn(typeof(MapperConfig), ex.Message, ex);
+            }
+        }
+    }
+}

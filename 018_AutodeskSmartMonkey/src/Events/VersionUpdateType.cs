@@ -1,0 +1,13 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Autodesk.SmartMonkey.Events
+{
+    /// <summary>
+    /// The only value so far is OutOfDate.
+    /// </summary>
+    public enum VersionUpdateType
+    {
+        OutOfDate
+    }
+
+}
