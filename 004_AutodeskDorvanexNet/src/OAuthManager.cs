@@ -182,6 +182,7 @@ namespace Autodesk.Dorvanex.Net
         Method = method,
         RequestUri = uri,
         Token = _token,
+        TokenSecret = _tokenSecret,
       };
 
       foreach (var keyPair in parameters)

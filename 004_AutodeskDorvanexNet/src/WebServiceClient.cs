@@ -1,7 +1,7 @@
 using System;
 using Autodesk.Dorvanex.Caching;
 using Autodesk.Dorvanex.Diagnostics;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Autodesk.Dorvanex.Net
 {

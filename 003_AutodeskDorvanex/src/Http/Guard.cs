@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 namespace Autodesk.Dorvanex.Http
 {
@@ -19,6 +20,17 @@ namespace Autodesk.Dorvanex.Http
         public static void IsFalse(bool value, string argumentName)
         {
             if (!value)
+                throw new ArgumentException(argumentName);
+        }
+
+        /// <summary>
+        /// Throws when the collection has no items.
+        /// </summary>
+        public static void IsEmpty(ICollection value, string argumentName)
+        {
+            IsNull(value, argumentName);
+
+            if (value.Count == 0)
                 throw new ArgumentException(argumentName);
         }
 

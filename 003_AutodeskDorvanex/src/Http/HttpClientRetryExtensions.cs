@@ -708,12 +708,13 @@ namespace Autodesk.Dorvanex.Http
                 // and never turned into an exception.
                 if (!response.IsSuccessStatusCode && !retryOptions.StatusCodeExceptions.Contains(response.StatusCode))
                 {
-                    // EnsureSuccessStatusCode turns the failed response into an
-                    // HttpRequestException. This lets the exception-based error detection strategy
-                    // of the retry policy decide whether to try again. Whether this exception
-                    // counts as transient depends on the detection strategy chosen in
-                    // GetRetryPolicy.
-                    response.EnsureSuccessStatusCode();
+                    // The failed status becomes an HttpRequestException (unlike
+                    // EnsureSuccessStatusCode, this leaves the response's content undisposed, so
+                    // the last response can still be read). This lets the exception-based error
+                    // detection strategy of the retry policy decide whether to try again. Whether
+                    // this exception counts as transient depends on the detection strategy chosen
+                    // in GetRetryPolicy.
+                    throw new HttpRequestStatusException(response.StatusCode);
                 }
                 // Returning the same instance that was stored in the outer variable keeps the two
                 // in step. The caller then gets the same object whether the policy returns
@@ -732,7 +733,7 @@ namespace Autodesk.Dorvanex.Http
             }
             catch (HttpRequestException)
             {
-                // if EnsureSuccessStatusCode failed, return the actual response with error code embedded.
+                // if the status check failed, return the actual response with error code embedded.
             }
 
             // After a status-code failure this is the last unsuccessful response, which still

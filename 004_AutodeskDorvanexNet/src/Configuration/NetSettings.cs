@@ -1,3 +1,5 @@
+using Autodesk.Dorvanex.Http;
+
 namespace Autodesk.Dorvanex.Net.Configuration
 {
     /// <summary>
@@ -16,6 +18,33 @@ namespace Autodesk.Dorvanex.Net.Configuration
                 // A missing httpSettings section yields an empty section, so callers get defaults
                 // instead of null.
                 return section == null ? new HttpSection() : section;
+            }
+        }
+
+        /// <summary>
+        /// Gets the retry options of the section's retry element, or the default exponential ones
+        /// when it has none.
+        /// </summary>
+        public static RetryOptions RetryOptions
+        {
+            get
+            {
+                var retry = Section.Retry;
+                if (!retry.ElementInformation.IsPresent)
+                {
+                    return RetryOptions.DefaultExponential;
+                }
+
+                return new RetryOptions
+                {
+                    RetryStrategyType = retry.Strategy,
+                    RetryCount = retry.RetryCount,
+                    MinBackoff = retry.MinBackoff,
+                    MaxBackoff = retry.MaxBackoff,
+                    Backoff = retry.Backoff,
+                    RetryInterval = retry.RetryInterval,
+                    RetryIncrement = retry.RetryIncrement
+                };
             }
         }
     }

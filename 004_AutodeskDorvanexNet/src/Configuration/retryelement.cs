@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using Autodesk.Dorvanex.Http;
 
 namespace Autodesk.Dorvanex.Net.Configuration
 {

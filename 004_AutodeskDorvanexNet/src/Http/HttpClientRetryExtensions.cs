@@ -4,6 +4,8 @@ using System.Net.Http.Formatting;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Autodesk.Dorvanex.Http;
+using Autodesk.Dorvanex.Net.Configuration;
 using Microsoft.Practices.TransientFaultHandling;
 
 namespace Autodesk.Dorvanex.Net.Http
@@ -13,6 +15,12 @@ namespace Autodesk.Dorvanex.Net.Http
     /// </summary>
     public static class HttpClientRetryExtensions
     {
+        static HttpClientRetryExtensions()
+        {
+            // The overloads without options retry as the httpSettings section says.
+            RetryOptions.Default = NetSettings.RetryOptions;
+        }
+
         /// <summary>
         /// Send a DELETE request to the specified Uri as an asynchronous operation.
         /// </summary>
@@ -568,12 +576,10 @@ namespace Autodesk.Dorvanex.Net.Http
                         options.FirstFastRetry);
 
                     // The custom HTTP detection strategy is used only when no
-                    // TransientErrorDetectionStrategy is supplied. When one is supplied, the
-                    // policy's built-in default exponential detection strategy is used instead of
-                    // the supplied one.
+                    // TransientErrorDetectionStrategy is supplied; a supplied one is used as it is.
                     errorDetectionStrategy = options.TransientErrorDetectionStrategy == null
                         ? new HttpTransientErrorDetectionStrategy(options)
-                        : RetryPolicy.DefaultExponential.ErrorDetectionStrategy;
+                        : options.TransientErrorDetectionStrategy;
 
                     retryPolicy = new RetryPolicy(errorDetectionStrategy, retryStrategy);
                     break;
@@ -589,11 +595,10 @@ namespace Autodesk.Dorvanex.Net.Http
                         options.FirstFastRetry);
 
                     // Same selection as the exponential case: the HTTP strategy is used only when
-                    // none is supplied, otherwise the default fixed policy's detection strategy is
-                    // used.
+                    // none is supplied.
                     errorDetectionStrategy = options.TransientErrorDetectionStrategy == null
                         ? new HttpTransientErrorDetectionStrategy(options)
-                        : RetryPolicy.DefaultFixed.ErrorDetectionStrategy;
+                        : options.TransientErrorDetectionStrategy;
 
                     retryPolicy = new RetryPolicy(errorDetectionStrategy, retryStrategy);
                     break;
@@ -608,11 +613,10 @@ namespace Autodesk.Dorvanex.Net.Http
                         options.RetryIncrement,
                         options.FirstFastRetry);
 
-                    // Same selection as the other cases, using the default progressive policy's
-                    // detection strategy when one is supplied.
+                    // Same selection as the other cases.
                     errorDetectionStrategy = options.TransientErrorDetectionStrategy == null
                         ? new HttpTransientErrorDetectionStrategy(options)
-                        : RetryPolicy.DefaultProgressive.ErrorDetectionStrategy;
+                        : options.TransientErrorDetectionStrategy;
 
                     retryPolicy = new RetryPolicy(errorDetectionStrategy, retryStrategy);
                     break;

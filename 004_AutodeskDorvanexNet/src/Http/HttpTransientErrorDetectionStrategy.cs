@@ -1,3 +1,4 @@
+using Autodesk.Dorvanex.Http;
 using Microsoft.Practices.TransientFaultHandling;
 using System;
 using System.Net;

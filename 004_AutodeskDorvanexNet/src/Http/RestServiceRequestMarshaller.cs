@@ -1,3 +1,4 @@
+using Autodesk.Dorvanex.Http;
 using System;
 using System.Net.Http.Formatting;
 using System.Threading.Tasks;
