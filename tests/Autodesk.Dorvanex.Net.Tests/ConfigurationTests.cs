@@ -1,5 +1,8 @@
 using System;
+using System.Net;
 using Autodesk.Dorvanex.Configuration;
+using Autodesk.Dorvanex.Diagnostics;
+using Autodesk.Dorvanex.Net.Http;
 using Autodesk.Dorvanex.Tests;
 using Xunit;
 using RetryStrategyType = Autodesk.Dorvanex.Http.RetryStrategyType;
@@ -30,6 +33,14 @@ namespace Autodesk.Dorvanex.Net.Tests
             Assert.Equal("token", credentials.Token);
             Assert.Equal("tests", Settings.GeneralSettings.Constants.GetConstant("FeatureFlagNamespace").Value);
             Assert.Throws<ArgumentNullException>(() => new EnvironmentCredentials("unknown"));
+        }
+
+        [Fact]
+        public void OriginServerFallsBackToTheHostNameWhenTheMetadataServiceIsAway()
+        {
+            new LogItem().SetOriginServer();
+
+            Assert.Equal(Dns.GetHostName(), LogItem.GlobalProperties[BaseFacet.OriginServer]);
         }
     }
 }

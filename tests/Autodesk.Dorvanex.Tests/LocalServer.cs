@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace Autodesk.Dorvanex.Tests
 {
     /// <summary>
-    ///     A small HTTP server on 127.0.0.1 and a free port: it records each request and answers with
+    ///     A small HTTP server on 127.0.0.1 and a free port (or the address given): it records each request and answers with
     ///     what the test's function gives for it (status and body) and its number (0 for the first).
     /// </summary>
     public sealed class LocalServer : IDisposable
@@ -26,14 +26,14 @@ namespace Autodesk.Dorvanex.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly Func<Hit, int, (int Status, string Body)> _respond;
 
-        public LocalServer(Func<Hit, int, (int Status, string Body)> respond)
+        public LocalServer(Func<Hit, int, (int Status, string Body)> respond, string address = null)
         {
             _respond = respond;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Address = new Uri("http://127.0.0.1:" + port + "/");
+            Address = new Uri(address ?? "http://127.0.0.1:" + port + "/");
             _listener.Prefixes.Add(Address.ToString());
             _listener.Start();
             Task.Run(Serve);

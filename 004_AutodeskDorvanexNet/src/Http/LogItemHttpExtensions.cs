@@ -198,8 +198,10 @@ namespace Autodesk.Dorvanex.Net.Http
             // If running on an AWS EC2 instance, get the hostname from the meta-data
             try
             {
-                // Request to the instance meta-data service.
-                WebRequest request = WebRequest.Create("http://169.254.169.254/latest/meta-data/local-hostname");
+                // Request to the instance meta-data service; the generalSettings constant
+                // "MetadataServiceUrl" points it at another address.
+                var setting = Dorvanex.Configuration.Settings.GeneralSettings.Constants.GetConstant("MetadataServiceUrl");
+                WebRequest request = WebRequest.Create(setting != null ? setting.Value : "http://169.254.169.254/latest/meta-data/local-hostname");
                 // A 1000 ms limit bounds the wait when the meta-data address does not answer.
                 request.Timeout = 1000;
                 WebResponse response = request.GetResponse();
