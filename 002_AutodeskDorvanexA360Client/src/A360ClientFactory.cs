@@ -3,7 +3,9 @@ namespace Autodesk.Dorvanex.A360Client
     #region Using namespaces
 
     using System.Configuration;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
+    using Unity.Resolution;
     using Microsoft.Practices.Unity.Configuration;
     using Autodesk.Dorvanex.A360Client.ProjectClient;
     using Autodesk.Dorvanex.A360Client.UserClient;

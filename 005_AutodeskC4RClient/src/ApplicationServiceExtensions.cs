@@ -2,7 +2,7 @@ using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.Dorvanex.Net;
 using Autodesk.Dorvanex.Net.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Net.Cache;
 
 namespace Autodesk.C4R.Client

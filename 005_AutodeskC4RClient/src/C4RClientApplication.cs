@@ -1,7 +1,9 @@
 using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Net;
 using Autodesk.Dorvanex.Net.Http;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
+using Unity.Injection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

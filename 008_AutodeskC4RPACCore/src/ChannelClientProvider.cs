@@ -1,6 +1,6 @@
 using Autodesk.Dorvanex;
 using Autodesk.C4R.Client;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Autodesk.C4R.PAC.Core
 {

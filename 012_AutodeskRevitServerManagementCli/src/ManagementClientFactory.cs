@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using Autodesk.Dorvanex.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 
 namespace Autodesk.RevitServer.Management.Client;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Dorvanex.Configuration;
+using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Http;
 using Autodesk.RevitServer.Management.Client.ObjectModel;
 

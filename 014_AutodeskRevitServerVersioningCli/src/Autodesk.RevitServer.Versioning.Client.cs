@@ -4,9 +4,10 @@ using System.Configuration;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Http;
 using Autodesk.RevitServer.Versioning.Client.ObjectModel;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Autodesk.RevitServer.Versioning.Client
 {

@@ -1,7 +1,7 @@
 using System;
 using Autodesk.Dorvanex.Http;
 using Autodesk.RevitServer.Versioning.Client.ObjectModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 
 namespace Autodesk.RevitServer.Versioning.Client {

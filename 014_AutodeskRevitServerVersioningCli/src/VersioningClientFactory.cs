@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 using Autodesk.Dorvanex.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 
 namespace Autodesk.RevitServer.Versioning.Client {

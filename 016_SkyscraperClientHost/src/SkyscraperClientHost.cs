@@ -9,7 +9,7 @@ using Autodesk.Revit.C4R;
 using Autodesk.C4R.Client;
 using Autodesk.C4R.Client.Analytics;
 using Autodesk.C4R.Client.Analytics.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Threading;

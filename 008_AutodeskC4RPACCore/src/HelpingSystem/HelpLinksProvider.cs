@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Autodesk.Dorvanex.Diagnostics;
+using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Http;
 using Autodesk.C4R.PAC.Core.Settings.Exceptions;
 using Autodesk.Extensions;

@@ -5,7 +5,7 @@ using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.C4R.PAC.Core.Polling.EventSources;
 using Autodesk.Extensions;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Autodesk.C4R.PAC.Core.Polling
 {

@@ -11,7 +11,7 @@ using Autodesk.SmartMonkey.SDK;
 using Autodesk.SmartMonkey.SDK.Model;
 using Autodesk.SmartMonkey.Service.Interface;
 using Autodesk.SmartMonkey.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using SmartMonkey.Common;
 using SmartMonkeyDB.Interface;
 using System;

@@ -18,7 +18,7 @@ using Autodesk.Gateway.Client.Notification;
 using Autodesk.Gateway.Client.Notification.Requests;
 using Autodesk.Http;
 using Autodesk.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 using PubnubApi;
 using PubnubApi.Security.Crypto;
 using PubnubApi.Security.Crypto.Cryptors;
