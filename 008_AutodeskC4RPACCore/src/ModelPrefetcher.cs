@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.ApplicationServices;
+using static Autodesk.Dorvanex.ApplicationServices;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.Dorvanex.Http;
 using Autodesk.RevitServer.Storage;

@@ -10,11 +10,6 @@ namespace Microsoft.Practices.TransientFaultHandling
     {
         protected RetryStrategy(string name, int retryCount, bool firstFastRetry)
         {
-            if (retryCount < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(retryCount), retryCount, "The retry count cannot be negative.");
-            }
-
             Name = name;
             RetryCount = retryCount;
             FirstFastRetry = firstFastRetry;
@@ -31,18 +26,7 @@ namespace Microsoft.Practices.TransientFaultHandling
         /// <summary>The wait before retry number <paramref name="retryNumber"/> (1-based).</summary>
         public TimeSpan GetDelay(int retryNumber)
         {
-            if (retryNumber < 1)
-            {
-                throw new ArgumentOutOfRangeException(nameof(retryNumber), retryNumber, "Retries are numbered from 1.");
-            }
-
-            if (FirstFastRetry && retryNumber == 1)
-            {
-                return TimeSpan.Zero;
-            }
-
-            var delay = ComputeDelay(retryNumber);
-            return delay < TimeSpan.Zero ? TimeSpan.Zero : delay;
+            return FirstFastRetry && retryNumber == 1 ? TimeSpan.Zero : ComputeDelay(retryNumber);
         }
 
         protected abstract TimeSpan ComputeDelay(int retryNumber);
@@ -58,11 +42,6 @@ namespace Microsoft.Practices.TransientFaultHandling
         public ExponentialBackoff(string name, int retryCount, TimeSpan minBackoff, TimeSpan maxBackoff, TimeSpan deltaBackoff, bool firstFastRetry)
             : base(name, retryCount, firstFastRetry)
         {
-            if (minBackoff < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(minBackoff));
-            if (maxBackoff < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(maxBackoff));
-            if (deltaBackoff < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(deltaBackoff));
-            if (minBackoff > maxBackoff) throw new ArgumentOutOfRangeException(nameof(minBackoff), "The minimum backoff cannot exceed the maximum.");
-
             _minBackoff = minBackoff;
             _maxBackoff = maxBackoff;
             _deltaBackoff = deltaBackoff;
@@ -70,7 +49,7 @@ namespace Microsoft.Practices.TransientFaultHandling
 
         protected override TimeSpan ComputeDelay(int retryNumber)
         {
-            // Worked in double so that a large retry number saturates at max instead of overflowing.
+            // Worked in double so that a large retry number stops at max instead of overflowing.
             double ticks = _minBackoff.Ticks + _deltaBackoff.Ticks * (Math.Pow(2, retryNumber - 1) - 1);
             return ticks >= _maxBackoff.Ticks ? _maxBackoff : TimeSpan.FromTicks((long)ticks);
         }
@@ -84,7 +63,6 @@ namespace Microsoft.Practices.TransientFaultHandling
         public FixedInterval(string name, int retryCount, TimeSpan retryInterval, bool firstFastRetry)
             : base(name, retryCount, firstFastRetry)
         {
-            if (retryInterval < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(retryInterval));
             _retryInterval = retryInterval;
         }
 
@@ -105,16 +83,13 @@ namespace Microsoft.Practices.TransientFaultHandling
         public Incremental(string name, int retryCount, TimeSpan initialInterval, TimeSpan increment, bool firstFastRetry)
             : base(name, retryCount, firstFastRetry)
         {
-            if (initialInterval < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(initialInterval));
-            if (increment < TimeSpan.Zero) throw new ArgumentOutOfRangeException(nameof(increment));
             _initialInterval = initialInterval;
             _increment = increment;
         }
 
         protected override TimeSpan ComputeDelay(int retryNumber)
         {
-            double ticks = _initialInterval.Ticks + (double)_increment.Ticks * (retryNumber - 1);
-            return ticks >= TimeSpan.MaxValue.Ticks ? TimeSpan.MaxValue : TimeSpan.FromTicks((long)ticks);
+            return _initialInterval + TimeSpan.FromTicks(_increment.Ticks * (retryNumber - 1));
         }
     }
 }

@@ -8,16 +8,15 @@ namespace Microsoft.Practices.Unity.Configuration
     /// <summary>Loads the mappings of a configuration section into a container.</summary>
     public static class UnityContainerConfigurationExtensions
     {
+        /// <summary>Registers each listed type as its mapTo type (itself when there is none) under its name.</summary>
         public static IUnityContainer LoadConfiguration(this IUnityContainer container, UnityConfigurationSection section)
         {
-            if (container == null) throw new ArgumentNullException(nameof(container));
-            if (section == null) throw new ArgumentNullException(nameof(section));
-
             foreach (var registration in section.Registrations)
             {
-                Type from = Type.GetType(registration.TypeName, throwOnError: true);
-                Type to = registration.MapToName == null ? from : Type.GetType(registration.MapToName, throwOnError: true);
-                container.RegisterType(from, to, registration.Name);
+                Type from = Type.GetType(registration.GetAttribute("type"), true);
+                string mapTo = registration.GetAttribute("mapTo");
+                string name = registration.GetAttribute("name");
+                container.RegisterType(from, mapTo.Length == 0 ? from : Type.GetType(mapTo, true), name.Length == 0 ? null : name);
             }
 
             return container;

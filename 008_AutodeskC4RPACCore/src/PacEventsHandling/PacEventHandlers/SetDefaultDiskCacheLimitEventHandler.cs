@@ -1,6 +1,6 @@
 using System;
 using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.ApplicationServices;
+using static Autodesk.Dorvanex.ApplicationServices;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.C4R.PAC.Core.Settings;
 using RevitAccelerator.UiInterop.Eventing;
