@@ -62,28 +62,12 @@ namespace Autodesk.Dorvanex.Net.Tests
         protected override Uri GetDefaultEndpoint() { return Endpoint; }
     }
 
-    public class MetricsLines : IMetricsLog
-    {
-        public readonly List<string> Lines = new List<string>();
-
-        public string Namespace { get; set; }
-
-        public void Count(string name, int count = 1) { lock (Lines) Lines.Add(name); }
-        public void Gauge(string name, int value) { }
-        public void Timer(string name, int milliseconds) { }
-        public void Timer(string name, long milliseconds) { }
-        public void Set(string name, int value) { }
-        public void Calendargram(string name, string value, string period) { }
-        public void Calendargram(string name, int value, string period) { }
-        public void Raw(string name, int value, long? epoch = null) { }
-    }
-
     public class RestServiceClientTests
     {
         [Fact]
         public async Task ATypedCallIsSignedSentCachedAndRead()
         {
-            var metrics = new MetricsLines();
+            var metrics = new RecordingMetricsLog();
             ApplicationServices.Instance.Container.RegisterInstance<IMetricsLog>(DiagnosticServices.DefaultMetricsName, metrics);
             using (var server = new LocalServer((hit, i) => (200, "{\"id\":\"" + hit.Url.Segments[3] + "\"}")))
             {
@@ -104,7 +88,7 @@ namespace Autodesk.Dorvanex.Net.Tests
                 Assert.Equal("user-7", hit.Headers["x-ads-ctx-identity"]);
                 Assert.Equal(first.Metadata.RequestId, hit.Headers["x-ads-request-id"]);
                 Assert.Contains("Autodesk.Dorvanex.Net.Tests/", hit.Headers["User-Agent"]);
-                Assert.Contains("Unconfigured.GET.sc_OK", metrics.Lines);
+                Assert.Contains("count Unconfigured.GET.sc_OK", metrics.Lines);
             }
         }
 

@@ -7,22 +7,6 @@ using Xunit;
 
 namespace Autodesk.Dorvanex.Tests
 {
-    public class RecordingMetricsLog : IMetricsLog
-    {
-        public readonly List<string> Lines = new List<string>();
-
-        public string Namespace { get; set; }
-
-        public void Count(string name, int count = 1) { Lines.Add("count " + name); }
-        public void Gauge(string name, int value) { }
-        public void Timer(string name, int milliseconds) { Lines.Add("timer " + name); }
-        public void Timer(string name, long milliseconds) { Lines.Add("timer " + name); }
-        public void Set(string name, int value) { }
-        public void Calendargram(string name, string value, string period) { }
-        public void Calendargram(string name, int value, string period) { }
-        public void Raw(string name, int value, long? epoch = null) { }
-    }
-
     public class DiagnosticsTests
     {
         [Fact]
