@@ -53,7 +53,7 @@ namespace Autodesk.C4R.Client.Analytics
         /// </summary>
         protected override Uri GetDefaultEndpoint()
         {
-            return new Uri("https://skyscraper.services.example/analytics");
+            return new Uri("https://skyscraper.services.example/");
         }
     }
 }

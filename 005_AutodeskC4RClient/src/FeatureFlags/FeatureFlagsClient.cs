@@ -45,7 +45,7 @@ namespace Autodesk.C4R.Client.FeatureFlags
         /// </summary>
         protected override Uri GetDefaultEndpoint()
         {
-            return new Uri("https://skyscraper.services.example/featureflags");
+            return new Uri("https://skyscraper.services.example/");
         }
     }
 }
