@@ -180,9 +180,8 @@ namespace Autodesk.RevitServer.Management.Client
             }
             catch (Exception)
             {
-                // The exception built here is not thrown, so any other error is swallowed and the
-                // method returns normally.
-                Exceptions.InvalidOperation("Error with ReadAsync");
+                // Any other failure, such as no response at all, is rethrown as InvalidOperation.
+                throw Exceptions.InvalidOperation("Error with ReadAsync");
             }
         }
 

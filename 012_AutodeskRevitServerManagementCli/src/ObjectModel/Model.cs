@@ -38,6 +38,7 @@ namespace Autodesk.RevitServer.Management.Client.ObjectModel
         /// Last user who modified the file. The optional field will be set only on newer servers.
         /// The field will be read only.
         /// </summary>
+        [DataMember]
         public string LastUserEdited { get; set; }
 
         /// <summary>
@@ -56,16 +57,19 @@ namespace Autodesk.RevitServer.Management.Client.ObjectModel
         /// <summary>
         /// The TimeStamp of the deletion, if the model was deleted.
         /// </summary>
+        [DataMember]
         public DateTime? DeletedTime { get; set; }
 
         /// <summary>
         /// The User who performed the deletion, if the model was deleted.
         /// </summary>
+        [DataMember]
         public string DeletedBy { get; set; }
 
         /// <summary>
         /// The Container URN of the model.
         /// </summary>
+        [DataMember]
         public string ParentURN { get; set; }
 
     }
