@@ -114,7 +114,7 @@ namespace ModelServices
                 return (HttpStatusCode.Created, added);
             }
 
-            var project = Guid.TryParse(route[1], out var projectId) ? Projects.FirstOrDefault(p => p.Id == projectId) : null;
+            var project = route.Length > 1 && Guid.TryParse(route[1], out var projectId) ? Projects.FirstOrDefault(p => p.Id == projectId) : null;
             if (project == null)
             {
                 return notFound;
@@ -133,7 +133,7 @@ namespace ModelServices
                 return (HttpStatusCode.OK, project);
             }
 
-            var models = Models[projectId];
+            var models = Models.TryGetValue(project.Id, out var stored) ? stored : new List<Model>();
             if (route.Length == 3)
             {
                 var withDeleted = query["deletedModels"] == "true";
