@@ -62,13 +62,14 @@ namespace Autodesk.Revit.Addin.ExportViewSelector
         {
             // get active document
             Document doc = e.ActiveDocument;
-            // Help hiding UI components.
-            UIApplication uiApp = new UIApplication(doc.Application);
 
             if (null == doc)
             {
                 return;
             }
+
+            // Help hiding UI components.
+            UIApplication uiApp = new UIApplication(doc.Application);
 
             // Fills sheet set info. into menu
             ExportViewOptionData exportViewData = null;
