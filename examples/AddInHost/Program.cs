@@ -47,6 +47,10 @@ namespace AddInHost
                 Console.WriteLine("CanExecute " + id.Name + ": " + canExecute);
                 if (canExecute) Run("Executed " + id.Name, () => uiApp.RaiseExecuted(id));
             }
+            else if (args.Length > 2 && args[2] != "-")
+            {
+                Console.WriteLine("The host has no command " + args[2] + ".");
+            }
 
             XElement commandAddIn = args.Length > 3 ? addIns.FirstOrDefault(a => (string)a.Element("FullClassName") == args[3]) : null;
             if (commandAddIn != null)
