@@ -68,7 +68,7 @@ namespace Autodesk.Dorvanex.Net.Tests
             var header = Autodesk.Dorvanex.Http.HttpClientHelper.Get2LeggedOAuthAuthenticationHeader(
                 new Uri("http://127.0.0.1/hubs"), "GET", new FixedCredentials("key", "secret"));
 
-            Assert.StartsWith("OAuth oauth_consumer_key=\"key\",oauth_nonce=", header);
+            Assert.StartsWith("oauth_consumer_key=\"key\",oauth_nonce=", header);
             Assert.DoesNotContain("oauth_token", header);
             Assert.Throws<ArgumentException>(() => new OAuthManager("", "secret"));
         }

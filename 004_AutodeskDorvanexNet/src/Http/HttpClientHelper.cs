@@ -24,13 +24,14 @@ namespace Autodesk.Dorvanex.Http
         }
 
         /// <summary>
-        ///     The OAuth 1.0a (two-legged: consumer key and secret, no token) Authorization header value for the request.
+        ///     The OAuth 1.0a (two-legged: consumer key and secret, no token) parameters of the request's Authorization
+        ///     header, the part after the "OAuth" scheme that the caller puts in front of them.
         /// </summary>
         public static string Get2LeggedOAuthAuthenticationHeader(Uri url, string method, FixedCredentials credentials)
         {
             Guard.IsNull(credentials, "credentials");
             var manager = new OAuthManager(credentials.AccessKey, credentials.SecretKey);
-            return manager.GenerateAuthorizationHeader(new HttpMethod(method), url).ToString();
+            return manager.GenerateAuthorizationHeader(new HttpMethod(method), url).Parameter;
         }
     }
 }
