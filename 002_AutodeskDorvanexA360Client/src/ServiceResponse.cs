@@ -112,7 +112,7 @@ namespace Autodesk.Dorvanex.A360Client
             if (response == null)
             {
                 // A null response is reported as a timeout.
-                throw new A360ClientSDKException(ErrorCode.Timeout, "Request to A360 is time out.", null);
+                throw new A360ClientSDKException(ErrorCode.RequestTimeout, "Request to A360 is time out.", null);
             }
             this.StatusCode = response.StatusCode;
         }

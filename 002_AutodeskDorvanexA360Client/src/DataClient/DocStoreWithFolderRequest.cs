@@ -87,9 +87,9 @@ namespace Autodesk.Dorvanex.A360Client.DataClient
             foreach (var token in this.UploadTokens)
             {
                 // Token and path go through JsonConvert.ToString so quotes and backslashes are
-                // escaped; any relationship type other than None is sent as "Parent".
+                // escaped; any relationship type other than Null is sent as "Parent".
                 var tokenJson = string.Format("{{\"token\": {0}, \"filePath\": {1}, \"relationShipType\": {2}}}",
-                    JsonConvert.ToString(token.Token), JsonConvert.ToString(token.FilePath), token.RelationshipType == RelationshipType.None ? "null" : "\"Parent\"");
+                    JsonConvert.ToString(token.Token), JsonConvert.ToString(token.FilePath), token.RelationshipType == RelationshipType.Null ? "null" : "\"Parent\"");
                 if (tokensBuilder.Length < 1)
                 {
                     tokensBuilder.Append(tokenJson);

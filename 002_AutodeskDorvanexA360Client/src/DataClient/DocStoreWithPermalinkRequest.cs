@@ -59,7 +59,7 @@ namespace Autodesk.Dorvanex.A360Client.DataClient
             foreach (var token in this.UploadTokens)
             {
                 var tokenJson = string.Format("{{\"token\": {0}, \"filePath\": {1}, \"relationShipType\": {2}}}",
-                    JsonConvert.ToString(token.Token), JsonConvert.ToString(token.FilePath), token.RelationshipType == RelationshipType.None ? "null" : "\"Parent\"");
+                    JsonConvert.ToString(token.Token), JsonConvert.ToString(token.FilePath), token.RelationshipType == RelationshipType.Null ? "null" : "\"Parent\"");
                 if (tokensBuilder.Length < 1)
                 {
                     tokensBuilder.Append(tokenJson);

@@ -25,8 +25,8 @@ using Autodesk.Dorvanex.A360Client.DTO;
             this.Hub = uriBuilder.ToUri();
         }
 
-        public GetHubsRequest(string accessToken, Uri endpoint, string accountId = null)
-            : base(accessToken, endpoint)
+        public GetHubsRequest(string traceId, Uri hubRegistryUri, string accountId = null)
+            : base(traceId, hubRegistryUri)
         {
             this.AccountId = accountId;
         }
@@ -43,7 +43,7 @@ using Autodesk.Dorvanex.A360Client.DTO;
 
             // The server name is matched against "Development" ignoring case; every other server
             // uses the hub API path.
-            if (string.Compare(A360ClientConfigurator.Section.Credentials.Server.ToLower(), "Development", true) != 0)
+            if (string.Compare(A360ClientConfigurator.Section.Credentials.Server, "Development", true) != 0)
             {
                 uriStringBuilder.Path = A360ClientConfigurator.Section.GetHubsRestAPI.HubAPIPath;
             }

@@ -248,13 +248,13 @@ namespace Autodesk.Dorvanex.A360Client.ProjectClient
         /// <summary>
         /// Initializes a new instance of the <see cref="GetAggregatedProjectsRequest"/> class.
         /// </summary>
-        /// <param name="accessToken">A token that used to authenticate the user and confirm that user is exact the one he or she claims to be.</param>
-        /// <param name="endpoint">The specified A360 hubs service endpoint. If you do not specify the Hub parameter, this client will query all A360 Hubs of the end user.</param>
-        public GetAggregatedProjectsRequest(string accessToken, Uri endpoint = null) : base(accessToken)
+        /// <param name="traceId">A token that used to authenticate the user and confirm that user is exact the one he or she claims to be.</param>
+        /// <param name="hubRegistryUri">The specified A360 hubs service endpoint. If you do not specify the Hub parameter, this client will query all A360 Hubs of the end user.</param>
+        public GetAggregatedProjectsRequest(string traceId, Uri hubRegistryUri = null) : base(traceId)
         {
             // Null is allowed; per the parameter's own description, it means all hubs of the user
             // are queried.
-            GetHubEndPoint = endpoint;
+            GetHubEndPoint = hubRegistryUri;
         }
     }
 

@@ -1,6 +1,5 @@
 using Autodesk.Dorvanex.A360Client.Configuration;
 using Autodesk.Dorvanex.A360Client.DTO;
-using Autodesk.Dorvanex.A360Client.Extensions;
 using Autodesk.Dorvanex.A360Client.Utilities;
 using Autodesk.Dorvanex.Http;
 using Newtonsoft.Json;
