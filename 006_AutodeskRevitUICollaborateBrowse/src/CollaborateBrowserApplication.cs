@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Windows.Interop;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.SSONET;
 
 namespace Autodesk.Revit.UI.CollaborateBrowser
 {

@@ -33,7 +33,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser
             return instance;
         }
 
-        public void TakeFocusAndRestore(Rectangle RevitExtents)
+        public void TakeFocusAndRestore(Autodesk.Revit.DB.Rectangle RevitExtents)
         {
             if (!showing)
             {
@@ -119,6 +119,17 @@ namespace Autodesk.Revit.UI.CollaborateBrowser
             Uri uri = new Uri(binariesPath + ".\\BrowserResources\\index.html", UriKind.Absolute);
 
             WebBrowser.Source = uri;
+        }
+
+        /// <summary>Once the page is loaded, its document rejects the browser's context menu.</summary>
+        private void WebBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            HTMLDocumentEvents2_Event documentEvents = WebBrowser.Document as HTMLDocumentEvents2_Event;
+            if (documentEvents != null)
+            {
+                handler = new HTMLDocumentEvents2_oncontextmenuEventHandler(RejectContextMenu);
+                documentEvents.oncontextmenu += handler;
+            }
         }
 
         #region shortcut keys

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Permissions;
+using Autodesk.Revit.SSONET;
 
 namespace Autodesk.Revit.UI.CollaborateBrowser
 {

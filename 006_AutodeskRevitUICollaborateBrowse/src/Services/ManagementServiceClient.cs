@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Dorvanex.Configuration;
 using Autodesk.RevitServer.Management.Client;
 using Autodesk.RevitServer.Management.Client.ObjectModel;
 
@@ -11,6 +12,8 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
         IProjectClient projectClient;
         IModelClient modelClient;
         IUserClient userClient;
+        // The service's address: the endpoint of this name in the framework's endpointSettings.
+        EndpointElement endpoint = Settings.EndpointSettings.Endpoints.GetEndpoint("ManagementService");
 
         /// <summary>
         /// SignRequest is a static hook on the factory, so every management client created anywhere
@@ -30,6 +33,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
             UserRequest request = new UserRequest()
             {
                 Action = 0,
+                Endpoint = endpoint,
                 User = new User() { Id = ServiceHelper.getLoginId() }
             };
 
@@ -42,7 +46,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
 
         public String getProjects()
         {
-            ProjectRequest request = new ProjectRequest() { Action = 0 };
+            GetAllProjectsRequest request = new GetAllProjectsRequest() { Action = 0, Endpoint = endpoint };
 
             return ServiceHelper.getJSONFromTask(projectClient.GetAll(request));
         }
@@ -51,6 +55,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
         {
             ProjectRequest request = new ProjectRequest();
             request.Action = 0;
+            request.Endpoint = endpoint;
             request.Project = new Project();
             request.Project.Id = guid;
 
@@ -61,6 +66,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
         {
             ModelRequest request = new ModelRequest();
             request.Action = 0;
+            request.Endpoint = endpoint;
             request.Project = new Project();
             request.Project.Id = guid;
             // Waiting here lets the user list be filtered before serialization; failures surface
@@ -77,6 +83,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
             ModelRequest request = new ModelRequest()
             {
                 Action = 0,
+                Endpoint = endpoint,
                 Project = new Project() { Id = projectGuid },
                 Model = new Model() { Id = modelGuid }
             };
@@ -89,11 +96,11 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
 
         /// <summary>
         /// Users is replaced by a new array without the signed-in name, so the page never shows the
-        /// current user as a borrower. A null Users throws.
+        /// current user as a borrower. A null Users (nobody borrows the model) stays null.
         /// </summary>
         private void removeCurrentUserFromUsersInModel(Model baseModel)
         {
-            baseModel.Users = baseModel.Users.Where(x => !x.Equals(ServiceHelper.getLoginName())).ToArray();
+            baseModel.Users = baseModel.Users?.Where(x => !x.Equals(ServiceHelper.getLoginName())).ToArray();
         }
 
         private void removeCurrentUserFromUsersInModels(IEnumerable<Model> models)
@@ -108,6 +115,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
         {
             ModelRequest request = new ModelRequest() { 
                 Action = 4,
+                Endpoint = endpoint,
                 Project = new Project() { Id = projectGuid },
                 Model = new Model() { Id = modelGuid }
             };
@@ -119,6 +127,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
         {
             ModelRequest request = new ModelRequest() { 
                 Action = 3,
+                Endpoint = endpoint,
                 Project = new Project() { Id = projectGuid },
                 Model = new Model() { Id = modelGuid, Name = name}
             };
@@ -139,6 +148,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
             ModelRequest request = new ModelRequest()
             {
                 Action = 3,
+                Endpoint = endpoint,
                 Project = new Project() { Id = projectGuid },
                 Model = new Model() { Id = modelGuid, Users = userIdList.ToArray() }
             };
