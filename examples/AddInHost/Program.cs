@@ -27,6 +27,7 @@ namespace AddInHost
             var app = new Application();
             var uiApp = new UIApplication(app);
             var startup = new UIControlledApplication(app);
+            ModelServices.Start();
             var started = new List<IExternalApplication>();
 
             foreach (XElement addIn in addIns.Where(a => (string)a.Attribute("Type") == "Application"))
