@@ -1,3 +1,4 @@
+using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Net;
 using Autodesk.Revit.DB.Collaborate;
 using System;
