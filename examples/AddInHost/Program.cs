@@ -28,6 +28,7 @@ namespace AddInHost
             var uiApp = new UIApplication(app);
             var startup = new UIControlledApplication(app);
             var started = new List<IExternalApplication>();
+            Gateway.Start();
 
             foreach (XElement addIn in addIns.Where(a => (string)a.Attribute("Type") == "Application"))
             {
