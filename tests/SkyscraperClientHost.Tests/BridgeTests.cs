@@ -119,6 +119,7 @@ namespace SkyscraperClientHost.Tests
             {
                 silent.Stop();
                 Gateway = NewGateway();
+                SpinWait.SpinUntil(() => Gateway.Requests.Count > 0, 5000); // where the unanswered question is retried
             }
         }
 
