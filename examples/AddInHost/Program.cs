@@ -28,6 +28,7 @@ namespace AddInHost
             var uiApp = new UIApplication(app);
             var startup = new UIControlledApplication(app);
             ModelServices.Start();
+            Gateway.Start();
             var started = new List<IExternalApplication>();
 
             foreach (XElement addIn in addIns.Where(a => (string)a.Attribute("Type") == "Application"))
