@@ -47,6 +47,9 @@ namespace Autodesk.Revit.SSONET
 
         public void RemoveObserver(Guid id) { mObservers.RemoveAll(o => o.GetId() == id); }
 
+        /// <summary>Host side: the observers told when the session changes.</summary>
+        public IEnumerable<IAdWebServicesObserver> Observers { get { return mObservers; } }
+
         /// <summary>Host side: signs the user in with a new token and tells the observers.</summary>
         public void Login(string userName, string userId)
         {

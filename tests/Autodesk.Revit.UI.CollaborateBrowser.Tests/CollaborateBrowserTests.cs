@@ -106,7 +106,7 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Tests
         }
 
         [Fact]
-        public void ThePageReadsRestoresAndPublishesVersions_AndAFailedPublishComesBackThroughThePoll()
+        public void ThePageReadsRestoresPublishesVersionsAndAsksTheirPublishInfo_AndFailuresComeBackThroughThePoll()
         {
             string core = _core.Id.ToString();
             var page = JObject.Parse(_page.getModelVersions(_project, core, (int)ModelHistoryOrder.UserAscending, 1, 2));
@@ -119,6 +119,10 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Tests
             Assert.Equal(3, (int)JObject.Parse(Poll(_core.Id))["Version"]);
             Assert.Null(_page.getPublishModelStatus(core));
             Assert.Equal(3, (int)JArray.Parse(_page.getAllModelsPublishInfo(_project)).Single()["Value"]["Version"]);
+            _page.getModelVersionPublishInfo(_project, core, 3);
+            Assert.Equal(3, (int)JObject.Parse(Poll(_core.Id))["Version"]);
+            _page.getModelVersionPublishInfo(_project, core, 2);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, Assert.Throws<HttpRequestStatusException>(() => Poll(_core.Id)).StatusCode);
 
             _page.publishModelLatestVersion(_project, _shell.Id.ToString());
             Assert.Equal(System.Net.HttpStatusCode.NotFound, Assert.Throws<HttpRequestStatusException>(() => Poll(_shell.Id)).StatusCode);
@@ -139,19 +143,17 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Tests
         }
 
         [Fact]
-        public void TheLogoutObserverLetsTheLogoutThrough_AndShutdownUnregistersIt()
+        public void ShutdownUnregistersTheLogoutObserverTheCommandRegisters()
         {
             var app = new Application();
             IExternalApplication addIn = Start(app);
             var observer = (IAdWebServicesObserver)Type.GetType("Autodesk.Revit.UI.CollaborateBrowser.Services.LogoutObserver, Autodesk.Revit.UI.CollaborateBrowser")
                 .GetMethod("GetInstance").Invoke(null, null);
             AdWebServicesBase.GetInstance().AddObserver(observer); // as the command does
-            Assert.True(observer.AboutToLogout());
 
-            // Unregistered, the observer is not told of the logout (its LoggedOut calls the page's handleLogout).
+            // Left registered, the host would call its LoggedIn/LoggedOut (the page's handlers) after the window is gone.
             addIn.OnShutdown(new UIControlledApplication(app));
-            AdWebServicesBase.GetInstance().Logout();
-            Assert.False(AdWebServicesBase.GetInstance().IsLoggedIn());
+            Assert.DoesNotContain(observer, AdWebServicesBase.GetInstance().Observers);
         }
 
         public void Dispose()
