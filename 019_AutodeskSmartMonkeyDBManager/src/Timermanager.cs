@@ -211,18 +211,18 @@ namespace Autodesk.SmartMonkey.DBManager
                 NotificationDataCache notificationDataCache = MonkeyDataCacheManager.GetNotificationDataCache(userID);
                 // Each category is written to the cache only when it differs from the cached copy,
                 // and its callback fires only then.
-                if (Utility.NeedUpdateCachedNotifications(notificationDataCache.Notifications,
+                if (DB.Utility.NeedUpdateCachedNotifications(notificationDataCache.Notifications,
                                                  allWindowNotifications))
                 {
                     MonkeyDataCacheManager.UpdateNotifications(userID, allWindowNotifications,
-                                                       NotificationDataBindingType.DownloadableDocument);
+                                                       NotificationDataBindingType.Notifications);
                 }
 
-                if (Utility.NeedUpdateCachedNotifications(notificationDataCache.InformItems,
+                if (DB.Utility.NeedUpdateCachedNotifications(notificationDataCache.InformItems,
                                                  informItems))
                 {
                     MonkeyDataCacheManager.UpdateNotifications(userID, informItems,
-                                                       NotificationDataBindingType.InformItem);
+                                                       NotificationDataBindingType.InformItems);
 
                     if (HandleInformItemsDel != null)
                     {
@@ -231,11 +231,11 @@ namespace Autodesk.SmartMonkey.DBManager
                     needShowPopup = true;
                 }
 
-                if (Utility.NeedUpdateCachedNotifications(notificationDataCache.ActionItems,
+                if (DB.Utility.NeedUpdateCachedNotifications(notificationDataCache.ActionItems,
                                                  actionItems))
                 {
                     MonkeyDataCacheManager.UpdateNotifications(userID, actionItems,
-                                                       NotificationDataBindingType.ActionItem);
+                                                       NotificationDataBindingType.ActionItems);
                     if (HandleActionItemsDel != null)
                     {
                         HandleActionItemsDel(actionItems); // this will trigger New Tab to load the message of the new item
@@ -254,11 +254,11 @@ namespace Autodesk.SmartMonkey.DBManager
                 }
 
                 // Work-sharing items go to their own callback after the popup decision.
-                if (Utility.NeedUpdateCachedNotifications(notificationDataCache.WorkSharingItems,
+                if (DB.Utility.NeedUpdateCachedNotifications(notificationDataCache.WorkSharingItems,
                                                  workSharingItems))
                 {
                     MonkeyDataCacheManager.UpdateNotifications(userID, workSharingItems,
-                                                       NotificationDataBindingType.WorkSharingInvitation);
+                                                       NotificationDataBindingType.WorkSharingItems);
                     if (HandleWorkSharingItemsDel != null)
                     {
                         HandleWorkSharingItemsDel(workSharingItems);

@@ -95,7 +95,7 @@ namespace Autodesk.SmartMonkey.DBAPI
             UserCredential = ucro;
             m_myProfile = user;
             // need to update UI
-            m_myProfile.Status = UserOnlineStatus.Online;
+            m_myProfile.Status = UserOnlineStatus.Available;
             if (UpdateUserProfileToPanelDel != null)
                 UpdateUserProfileToPanelDel();
         }

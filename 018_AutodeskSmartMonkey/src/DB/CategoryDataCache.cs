@@ -32,15 +32,14 @@ namespace Autodesk.SmartMonkey.DB
                 return;
             }
 
-            // Moving 1 to 3 in [A,B,C,D]: C becomes 1, D becomes 4 and B becomes 3, which gives
-            // A,C,B,D with D at 4.
+            // Moving 1 to 3 in [A,B,C,D]: C becomes 1, D becomes 2 and B becomes 3, which gives
+            // A,C,D,B.
             if (newIdx > curIdx)
             {
-                for (int i = curIdx + 1; i < newIdx; ++i)
+                for (int i = curIdx + 1; i <= newIdx; ++i)
                 {
                     items[i].Index -= 1;
                 }
-                items[newIdx].Index += 1;
             }
             else
             {

@@ -101,7 +101,7 @@ namespace Autodesk.SmartMonkey.DB
                 return null;
             }
 
-            if (record.Type == ChatType.User)
+            if (record.Type == ChatType.OneOnOne)
             {
                 return new RecentChatUserDataBindingDecorator((UserDataBindingDecorator)userOrProject, (DateTime)record.LastTime, null);
             }
@@ -465,7 +465,7 @@ namespace Autodesk.SmartMonkey.DB
             }
             else
             {
-                message.SendOrSaveStatus = SendOrSaveStatus.SendingFail;
+                message.SendOrSaveStatus = SendOrSaveStatus.SendingError;
             }
 
             return true;
@@ -522,13 +522,12 @@ namespace Autodesk.SmartMonkey.DB
         }
 
         /// <summary>
-        /// Returns true only when the target is in the contact cache. The guard checks
-        /// CategoryDataCache, but ContactCache is the one actually used.
+        /// Returns true only when the target is in the contact cache.
         /// </summary>
         public static bool IsMyFriend(string userId, string targetUserId)
         {
             MonkeyDataCacheItem mdci = MonkeyDataCache.MonkeyDataCacheInstance.GetMonkeyDataCacheItem(userId);
-            if (mdci == null || mdci.CategoryDataCache == null)
+            if (mdci == null || mdci.ContactCache == null)
             {
                 return false;
             }
@@ -613,7 +612,7 @@ namespace Autodesk.SmartMonkey.DB
                 return userOrProject;
             }
 
-            if (record.Type == ChatType.User)
+            if (record.Type == ChatType.OneOnOne)
             {
                 UserDTO sender = new UserDTO()
                 {

@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using Autodesk.SmartMonkey.Contract.DataContracts;
-using Autodesk.SmartMonkey.Contract.ServiceContracts;
 using Autodesk.SmartMonkey.DBAPI;
-using Autodesk.SmartMonkey.Logging;
 using Autodesk.SmartMonkey.Resources;
 using Autodesk.SmartMonkey.Utility;
 using System.Windows.Threading;

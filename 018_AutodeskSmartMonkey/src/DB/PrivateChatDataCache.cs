@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Autodesk.SmartMonkey.Contract.DataContracts;
-using Autodesk.SmartMonkey.Contract.ServiceContracts;
 using Autodesk.SmartMonkey.DBAPI;
-using Autodesk.SmartMonkey.Logging;
 using Autodesk.SmartMonkey.Resources;
 using Autodesk.SmartMonkey.Utility;
 using System.Windows.Threading;
 
 using Autodesk.SmartMonkey.Events;
-using Microsoft.Practices.Prism.Logging;
 //Disable the warning which suggests add "new" decorator for inherited members.
 #pragma warning disable 108
 

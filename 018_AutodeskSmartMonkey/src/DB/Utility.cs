@@ -5,7 +5,6 @@ using Autodesk.SmartMonkey.DBAPI;
 using Autodesk.SmartMonkey.Resources;
 using Amazon;
 using Autodesk.SmartMonkey.Contract.DataContracts;
-using ST = Autodesk.SmartMonkey.Contract.ServiceContracts;
 using Amazon.Runtime;
 using System.IO;
 using Amazon.SecurityToken;

@@ -7,9 +7,9 @@ namespace Autodesk.SmartMonkey.DBAPI
     /// </summary>
     public enum AvailabilityStatus
     {
-        // valid, the data is availible
-        Valid,
-        // doubtful,
+        // available, the data is availible (also called Valid, Online)
+        Available,
+        // doubtful, (also called TimeOut)
         Doubtful,
         // Invalid, the data is not availible any more
         Invalid,
@@ -18,21 +18,28 @@ namespace Autodesk.SmartMonkey.DBAPI
 
     /// <summary>
     /// Send and save outcomes share one enum, so each value names both the operation and its state.
+    /// Other names of the same states: SendSuccess; SendFailed; SendWaiting, Sending; SaveSuccess, Success,
+    /// Sucess; SaveFailed, Failed; SaveWaiting, Saving, ReSaving; Faulted.
     /// </summary>
     public enum SendOrSaveStatus
     {
+        Initial,
         SendingSuccess,
-        SendingFail,
+        SendingError,
         SendingPending,
         SavingSuccess,
         SavingFail,
         SavingPending,
+        DownloadError,
+        Uploading,
+        PreProcessing,
+        Processing,
     }
 
     public enum SendMessageType
     {
         Unknown,
-        Text,
+        SendText,
         File,
         Image
     }

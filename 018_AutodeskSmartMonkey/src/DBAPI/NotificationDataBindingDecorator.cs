@@ -340,11 +340,11 @@ namespace Autodesk.SmartMonkey.DBAPI
                 return null;
             }
 
-            if (nd.Type == NotificationType.Chat)
+            if (nd.Type == NotificationType.DirectMessage)
             {
                 return new PrivateMessageInformItemsDecorator(nd);
             }
-            else if (nd.Type == NotificationType.GroupChat)
+            else if (nd.Type == NotificationType.ProjectMessage)
             {
                 return new GroupMessageInfoItemsDecorator(nd);
             }

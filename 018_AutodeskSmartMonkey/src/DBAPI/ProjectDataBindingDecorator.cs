@@ -275,7 +275,7 @@ namespace Autodesk.SmartMonkey.DBAPI
         {
             MembershipDecorator decorator = item as MembershipDecorator;
             return decorator != null && decorator.User != null &&
-                   (decorator.User.OnlineStatus == UserOnlineStatus.Online ||
+                   (decorator.User.OnlineStatus == UserOnlineStatus.Available ||
                     decorator.User.OnlineStatus == UserOnlineStatus.Away);
         }
 

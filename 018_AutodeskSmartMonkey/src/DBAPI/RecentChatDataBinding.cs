@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using SmartMonkeyDB.Interface;
 using SmartMonkey.Common;
-using SmartMonkeyUtility;
-using SmartMonkeyUtility.Log;
 using Autodesk.SmartMonkey.Contract.DataContracts;
 namespace Autodesk.SmartMonkey.DBAPI
 {

@@ -4,7 +4,6 @@ using SmartMonkey.Common;
 using System.ComponentModel;
 using SmartMonkeyDB.Interface;
 using Autodesk.SmartMonkey.DB;
-using SmartMonkeyUtility.Log;
 
 
 namespace Autodesk.SmartMonkey.DBAPI

@@ -35,7 +35,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 var kvElement = CommonUtilities.AppConfiguration.AppSettings.Settings["SyncWithCentralTimeOut"];
                 if (kvElement != null)
                 {
-                    int.TryParse(kvElement.Value, out SWC_Timeout);
+                    if (!int.TryParse(kvElement.Value, out SWC_Timeout)) SWC_Timeout = 180;
                 }
             }
             catch (Exception exception)
@@ -144,7 +144,7 @@ namespace Autodesk.SmartMonkey.DBAPI
             }
         }
 
-        public bool IsValidProcessingStatus => State == ActivityComplementState.Processing && Availability == AvailabilityStatus.Valid;
+        public bool IsValidProcessingStatus => State == ActivityComplementState.Processing && Availability == AvailabilityStatus.Available;
         #endregion Property
 
         #region operator override
@@ -232,7 +232,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 }
             }
 
-            Availability = AvailabilityStatus.Valid;
+            Availability = AvailabilityStatus.Available;
         }
         #endregion Private method
     }
@@ -250,6 +250,7 @@ namespace Autodesk.SmartMonkey.DBAPI
             switch (dto.Verb)
             {
                 case ActivityVerb.Image:
+                case ActivityVerb.State:
                     ret = new UDAProjectDataBindingDecorator(dto);
                     break;
                 case ActivityVerb.Create:

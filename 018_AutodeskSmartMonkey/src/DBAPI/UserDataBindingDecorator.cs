@@ -3,9 +3,7 @@ using Autodesk.SmartMonkey.DB;
 using SmartMonkey.Common;
 using System;
 using System.ComponentModel;
-using SmartMonkey.Common.Shared;
 using Autodesk.SmartMonkey.Events;
-using Microsoft.Practices.Prism.Events;
 using Autodesk.SmartMonkey.Utility;
 
 namespace Autodesk.SmartMonkey.DBAPI

@@ -1,5 +1,4 @@
 using Autodesk.SmartMonkey.Contract.DataContracts;
-using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace Autodesk.SmartMonkey.Events
 {

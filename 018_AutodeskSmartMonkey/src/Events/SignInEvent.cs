@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace Autodesk.SmartMonkey.Events
 {

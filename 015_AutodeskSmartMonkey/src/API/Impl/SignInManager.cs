@@ -277,7 +277,7 @@ namespace Autodesk.SmartMonkey.API.Impl
                 {
                     EventBase<VersionUpdateEvent, VersionUpdateEventArgs>.Instance.Publish(new VersionUpdateEventArgs()
                     {
-                        Type = VersionUpdateType.Force,
+                        Type = VersionUpdateType.OutOfDate,
                         VersionDetail = version
                     });
                     return false;
