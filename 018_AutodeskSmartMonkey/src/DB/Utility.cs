@@ -68,6 +68,11 @@ namespace Autodesk.SmartMonkey.DB
                 ForcePathStyle = true,
                 RegionEndpoint = RegionEndpoint.GetBySystemName(region)
             };
+            string serviceUrl;
+            if (storage.Attributes.TryGetValue("ServiceURL", out serviceUrl))
+            {
+                s3Config.ServiceURL = serviceUrl;
+            }
 
             using (var client = new AmazonS3Client(cred, s3Config))
             using (var transferUtility = new TransferUtility(client))
