@@ -319,6 +319,8 @@ namespace SmartMonkeyDB.Tests
             Assert.True(RestfulAPI.DownloadFile(fileId, copy));
             Assert.Equal("drawing notes", File.ReadAllText(copy));
             Assert.False(RestfulAPI.DownloadFile("no-such-file", copy + "2"));
+            File.Delete(file);
+            File.Delete(copy);
         }
 
         [Fact]
