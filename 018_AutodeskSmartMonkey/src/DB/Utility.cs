@@ -5,7 +5,6 @@ using Autodesk.SmartMonkey.DBAPI;
 using Autodesk.SmartMonkey.Resources;
 using Amazon;
 using Autodesk.SmartMonkey.Contract.DataContracts;
-using ST = Autodesk.SmartMonkey.Contract.ServiceContracts;
 using Amazon.Runtime;
 using System.IO;
 using Amazon.SecurityToken;
@@ -69,6 +68,11 @@ namespace Autodesk.SmartMonkey.DB
                 ForcePathStyle = true,
                 RegionEndpoint = RegionEndpoint.GetBySystemName(region)
             };
+            string serviceUrl;
+            if (storage.Attributes.TryGetValue("ServiceURL", out serviceUrl))
+            {
+                s3Config.ServiceURL = serviceUrl;
+            }
 
             using (var client = new AmazonS3Client(cred, s3Config))
             using (var transferUtility = new TransferUtility(client))
