@@ -210,7 +210,7 @@ namespace Autodesk.C4R.PAC.Core
 		{
 			// Resolves the logger from the application context on every call rather than caching
 			// it, so the context must be set up before any message is logged.
-			Bcg.ApplicationServices.Context.GetLogger().Info(message);
+			Dorvanex.ApplicationServices.Context.GetLogger().Info(message);
 		}
 	}
 }

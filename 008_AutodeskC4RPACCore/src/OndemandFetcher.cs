@@ -1,4 +1,5 @@
 using Autodesk.Dorvanex.Diagnostics;
+using Autodesk.C4R.Model.Common.ClientServer.DataContract.Message;
 using Autodesk.C4R.PAC.Core.Exceptions;
 using Autodesk.C4R.PAC.Core.ResourceDownload;
 using Autodesk.Extensions;
@@ -6,12 +7,11 @@ using Autodesk.Http;
 using Autodesk.Revit.RS.Common.Client.Helper;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess;
-using Autodesk.Revit.RS.Common.ClientServer.DataContract.ProjectAccess;
-using Autodesk.Revit.RS.Common.ClientServer.Interfaces;
-using BCGWCFHttp;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.ServiceModel;
@@ -104,6 +104,88 @@ namespace Autodesk.C4R.PAC.Core
         public bool HasConvergedWithRevitSync()
         {
             return _foundStreamDownloadedByRevit;
+        }
+
+        /// <summary>
+        /// Opens the read of the model's versions from this fetcher's version on, in the fetcher's
+        /// read option (an unknown one reads episodes).
+        /// </summary>
+        public ModelDataResourceMap BeginReadData()
+        {
+            if (!Enum.TryParse(ReadOption, out ReadDataOption readOption))
+            {
+                readOption = ReadDataOption.UpdateEpisodes;
+            }
+
+            using (var clientProxy = _clientProvider.BuildBufferedClientProxy(Region))
+            {
+                var response = clientProxy.Proxy.BeginReadDataAsync(new BeginReadDataRequestMessage
+                {
+                    SessionToken = CreateSessionToken(),
+                    RequestedVersionFrom = _modelVersion,
+                    RequestedVersionTo = Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.ModelVersion.MaxModelVersion,
+                    ReadOption = readOption
+                }).GetAwaiter().GetResult();
+                _accessToken = response.DataAccessToken;
+                return response.ModelDataResourceMap;
+            }
+        }
+
+        /// <summary>
+        /// Downloads the version's resources into its episode folder. Meeting a stream the host has
+        /// already asked for means the host's own sync has caught up.
+        /// </summary>
+        public void ReadData(ICollection<KeyValuePair<ModelDataResourceInfo, ModelDataResourceMetadata>> resourceList, CacheModelMetadata cacheMetadata, EpisodeGuid episodeGuid)
+        {
+            var helper = new ResourceDownloadHelper(resourceList.Select(r => r.Key).ToList(), _accessToken, _logger,
+                _clientProvider, _cacheFactory, _cacheManager, _cloudConfigClient, _dataStorageProvider, _fileSystem);
+            foreach (var resource in resourceList)
+            {
+                if (_streamsDownloadedByRevit.Contains(resource.Key.ResourceFileName))
+                {
+                    _foundStreamDownloadedByRevit = true;
+                }
+
+                var locations = cacheMetadata.GetCacheModelResourceLocations(resource.Key.ResourceFileName);
+                var location = _fileSystem.FileInfo.New(locations[0]);
+                var streamFileName = _fileSystem.Path.Combine(location.DirectoryName, episodeGuid.GUIDValue.GUID.ToString(), location.Name);
+                var sessionToken = CreateSessionToken();
+                sessionToken.ModelLocation = new ModelLocation(string.Empty, string.Empty, ModelLocationType.OSS, Region);
+                DonwloadFileStreamIfNotExist(helper, streamFileName, new ResourceToDownload
+                {
+                    EpisodeGuid = episodeGuid,
+                    LocationsThatNeedFile = locations,
+                    ResourceInfo = resource.Key,
+                    SessionToken = sessionToken
+                });
+            }
+        }
+
+        /// <summary>
+        /// Closes the read BeginReadData opened, if it opened one.
+        /// </summary>
+        public void EndReadData()
+        {
+            if (_accessToken == null || _accessToken.AccessGuid == ModelDataAccessToken.ModelDataAccessNoUpdateToken.AccessGuid)
+            {
+                return;
+            }
+
+            using (var clientProxy = _clientProvider.BuildBufferedClientProxy(Region))
+            {
+                clientProxy.Proxy.EndReadDataAsync(CreateSessionToken(), _accessToken, Guid.Empty).GetAwaiter().GetResult();
+            }
+        }
+
+        private ServiceModelSessionToken CreateSessionToken()
+        {
+            var sessionToken = new ServiceModelSessionToken(_modelIdentity, PacUsername, _pacAuth.OxygenUserId, string.Empty,
+                Environment.MachineName, Guid.NewGuid().ToString(), imsAuthKey: null, imsUserId: null, projectGuid: ProjectGuid);
+            if (_versionUrn.HasValue)
+            {
+                sessionToken.ModelVersionUrn = _versionUrn.Value;
+            }
+            return sessionToken;
         }
 
         /// <summary>

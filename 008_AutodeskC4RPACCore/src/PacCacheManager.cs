@@ -241,9 +241,8 @@ namespace Autodesk.C4R.PAC.Core
 
         public string CreateCachePathKey(string model, string episode, string resource)
         {
-            // The episode is not part of the path, so all episodes of a model share one file per
-            // resource name.
-            return _fileSystem.Path.Combine(_settingsManager.RootCachePath, model, resource);
+            // The path the downloads are written to: model/episode/resource.
+            return _fileSystem.Path.Combine(_settingsManager.RootCachePath, model, episode, resource);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Autodesk.C4R.PAC.Core
             if (string.IsNullOrWhiteSpace(model) || string.IsNullOrWhiteSpace(episode) ||
                 string.IsNullOrWhiteSpace(stream)) return null;
 
-            var requestStreamcontext = $"{model}:{episode}:{stream}";
+            var requestStreamcontext = $"{model}|{episode}|{stream}";
             // Every stream request is recorded as activity before the cache lookup, whether or not
             // it hits.
             SendActivityStatus(Activity.RequestStream, requestStreamcontext, $"Received stream request: {requestStreamcontext}");

@@ -16,6 +16,16 @@ namespace Autodesk.C4R.PAC.Core
         FetchSuccess = 100,
 
         /// <summary>
+        /// Resource has been downloaded and moved into the cache: fetched.
+        /// </summary>
+        ResourcesDownloadedAndCached = FetchSuccess,
+
+        /// <summary>
+        /// Another process had already put the resource into the cache: fetched.
+        /// </summary>
+        ResourceCachedByAnotherProcess = FetchSuccess,
+
+        /// <summary>
         /// Failed to fetch resource from cloud.
         /// </summary>
         FetchFailure = 200,

@@ -93,7 +93,7 @@ namespace Autodesk.C4R.PAC.Core.Application
                         {"readOption", readOption},
                         {"region", region},
                         {"versionUrn", versionUrn},
-                    });
+                    }.OnType<OndemandFetcher>());
 
             // The "ondemandFetcher" override binds the fetcher built above. Without it the
             // container would build an unconfigured fetcher.

@@ -1,13 +1,16 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Abstractions;
 using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Net;
 using Autodesk.C4R.PAC.Core.FilesystemUtils;
+using Autodesk.C4R.PAC.Core.HelpingSystem;
 using Autodesk.C4R.PAC.Core.Polling;
 using Autodesk.C4R.PAC.Core.Polling.EventSources;
 using Autodesk.C4R.PAC.Core.Polling.EventSources.AdjustableIntervalEventSource;
 using Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource;
 using Autodesk.C4R.PAC.Core.ResourceDownload;
+using Autodesk.C4R.PAC.Core.Settings;
 using Unity;
 using Unity.Lifetime;
 using Unity.Injection;
@@ -34,6 +37,14 @@ namespace Autodesk.C4R.PAC.Core.Application
         public const string AppSettingsManagerName = "SettingsManager";
 
         /// <summary>
+        /// Initializes in the root execution context.
+        /// </summary>
+        public void Initialize(IDictionary<string, object> properties)
+        {
+            Initialize(ApplicationServices.Context, properties);
+        }
+
+        /// <summary>
         /// Throws if properties lacks IsFedRampEnvironment or its value is not a bool.
         /// Registrations must finish before anything resolves these types.
         /// </summary>
@@ -44,6 +55,8 @@ namespace Autodesk.C4R.PAC.Core.Application
             // Registers the signer, credentials, FedRAMP flag and PubNub types first, so later
             // registrations that depend on them can resolve.
             InitializePubnubNotificationClient(context, isFedRampEnvironment);
+
+            RegisterSettingsAndHelp(context);
 
             RegisterManagers(context);
 
@@ -66,6 +79,25 @@ namespace Autodesk.C4R.PAC.Core.Application
             RegisterMemoryCache(context);
 
             RegisterRandom(context);
+        }
+
+        private void RegisterSettingsAndHelp(IExecutionContext context)
+        {
+            context.Container.RegisterInstance(context);
+            // The cloud configuration is read from the file on disk, before the settings read it.
+            context.Container.RegisterFactory<ICloudConfigClient>(c =>
+            {
+                var cloudConfigClient = new CloudConfigClient();
+                cloudConfigClient.Init(null);
+                return cloudConfigClient;
+            }, new ContainerControlledLifetimeManager());
+            context.Container.RegisterType<IPacAuth, PacAuth>(new ContainerControlledLifetimeManager());
+            context.Container.RegisterType<ISettingsManager, SettingsManager>(AppSettingsManagerName, new ContainerControlledLifetimeManager());
+            context.Container.RegisterFactory<ISettingsManager>(c => c.Resolve<ISettingsManager>(AppSettingsManagerName));
+            context.Container.RegisterType<IRegistryAccessWrapper, RegistryAccessWrapper>();
+            context.Container.RegisterType<IInstalledRevitDetector, InstalledRevitRegistryDetector>();
+            context.Container.RegisterFactory<CultureInfo>(c => CultureInfo.CurrentUICulture);
+            context.Container.RegisterType<IHelpLinksProvider, HelpLinksProvider>(new ContainerControlledLifetimeManager());
         }
 
         private void RegisterRandom(IExecutionContext context)

@@ -37,7 +37,9 @@ namespace Autodesk.C4R.PAC.Core.FilesystemUtils
         private static bool IsSystemDrive(IFileSystem fileSystem, string driveName)
         {
             // Drive roots are compared without regard to case, so "c:\" matches "C:\".
-            return string.Compare(driveName, DriveName(fileSystem, Environment.SystemDirectory), true, CultureInfo.InvariantCulture) == 0;
+            // Where there is no system directory (Mono on Linux) no drive is the system drive.
+            return Environment.SystemDirectory.Length > 0 &&
+                   string.Compare(driveName, DriveName(fileSystem, Environment.SystemDirectory), true, CultureInfo.InvariantCulture) == 0;
         }
     }
 }

@@ -91,7 +91,7 @@ namespace Autodesk.C4R.PAC.Core.GatewayClient
 
         private void ConfigurePipelineModifiers(IServiceCollection sc, RestClientOptions restClientOptions, Guid sessionKey)
         {
-            (restClientOptions.PipelineModifiers ?? new List<Action<IRestClientPipeline, IServiceProvider>>()).Add((pipe, _) =>
+            (restClientOptions.PipelineModifiers ??= new List<Action<IRestClientPipeline, IServiceProvider>>()).Add((pipe, _) =>
             {
                 pipe.AddHandlerFirst(new GatewayRequestHeadersHandler(_pacAuth, typeof(T).Name, sessionKey));
             });

@@ -1,13 +1,10 @@
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.C4R.PAC.Core.ResourceDownload;
 using Autodesk.C4R.PAC.Core.ResourceDownload.Extensions;
-using Autodesk.C4R.PAC.Core.StorageAdapters;
-using Autodesk.C4R.PAC.Core.Throttling;
 using Autodesk.Extensions;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken;
-using Autodesk.Revit.RS.Common.Utils;
 using Autodesk.RevitServer.Storage;
 using Autodesk.RevitServer.Storage.FileSystem;
 using Autodesk.RevitServer.Storage.S3;

@@ -1,20 +1,13 @@
 using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Configuration;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.C4R.Model.Common.Logging;
 using Autodesk.C4R.PAC.Core.FilesystemUtils;
-using Autodesk.C4R.PAC.Core.Log;
 using Autodesk.C4R.PAC.Core.Settings.Exceptions;
 using Autodesk.C4R.PAC.Core.Settings.Extensions;
 using Autodesk.Extensions.Collections;
-using Autodesk.Gateway.CloudConfig.Client;
-using Autodesk.Revit.IO.Server;
-using Autodesk.Revit.Licensing.Common.Licensing;
-using Autodesk.Revit.RS.Common.Utils;
 using Autodesk.RevitServer.Storage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RevitAccelerator.Common.Configuration;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -55,6 +48,56 @@ namespace Autodesk.C4R.PAC.Core.Settings
         private string _rootCachePath;
 
         private readonly IDictionary<string, string> _configMappingCloudToLocal;
+
+        /// <summary>
+        /// The folder that holds config.json and the cache root PacCache: appSettings "PacFolder"
+        /// (relative to the program's folder), by default the local application data's
+        /// ConfigFolderName.
+        /// </summary>
+        public const string PacFolderSettingName = "PacFolder";
+
+        /// <summary>
+        /// Merges the defaults, the cloud settings and the local config.json, each over the one
+        /// before; the cloud's maxQueueDepth caps QueueDepth instead. A missing or invalid config.json
+        /// is written anew with the merged disk cache limit and available-space choice.
+        /// </summary>
+        public SettingsManager(ILog logger, ICloudConfigClient cloudConfigClient, IFileSystem fileSystem)
+        {
+            _logger = logger;
+            _fileSystem = fileSystem;
+            _localConfigFileFolderPath = _fileSystem.Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                System.Configuration.ConfigurationManager.AppSettings[PacFolderSettingName] ??
+                _fileSystem.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SettingConstants.ConfigFolderName));
+            _localConfigFilePath = _fileSystem.Path.Combine(_localConfigFileFolderPath, "config.json");
+            _rootCachePath = _fileSystem.Path.Combine(_localConfigFileFolderPath, "PacCache");
+            _localConfigFileDefaultItems = new List<string> { SettingConstants.DiskCacheLimitName, SettingConstants.IsUseAvailableDiskSpaceName };
+            // Cloud names differ from local ones only in case, which the merge ignores.
+            _configMappingCloudToLocal = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            _maxAcceleratorSettings = new Dictionary<string, int>(SettingConstants.MaxAcceleratorSettingsValues);
+
+            var cloudSettings = new Dictionary<string, object>();
+            try
+            {
+                cloudSettings = LoadSettingsFromCloudConfigFile(cloudConfigClient);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn("Unable to read the cloud settings: " + e.Message);
+            }
+            ApplyMaxQueueDepthFromCloudSettings(_maxAcceleratorSettings, cloudSettings, _logger);
+
+            var cloudOverDefaults = OverrideValues(new Dictionary<string, object>(SettingConstants.DefaultAcceleratorSettings), cloudSettings);
+            _diskCacheLimitDefaultCloudConfigGB = int.TryParse($"{cloudOverDefaults[SettingConstants.DiskCacheLimitName]}", out var defaultLimit)
+                ? defaultLimit
+                : SettingConstants.DefaultDiskCacheLimitGB;
+
+            var localSettings = LoadSettingsFromLocalConfigFile();
+            _settings = new ConcurrentDictionary<string, object>(OverrideValues(cloudOverDefaults, localSettings));
+            if (localSettings.Count == 0)
+            {
+                CreateOrUpdateConfigFile(cloudOverDefaults);
+            }
+        }
 
         public int DiskCacheLimitGB
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.Falcon.Clients.Jalranix.C4R.Acs.SingleSignOn.V2;
 using Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource;
 using Autodesk.Extensions;
 using Autodesk.Extensions.Collections;

@@ -11,13 +11,11 @@ using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.Dorvanex.Http;
 using Autodesk.Dorvanex.Net;
 using Autodesk.C4R.PAC.Core.Application;
-using Autodesk.C4R.PAC.Core.Diagnostics;
 using Autodesk.C4R.PAC.Core.GatewayClient;
 using Autodesk.Extensions;
 using Autodesk.Gateway.Client.Notification;
 using Autodesk.Gateway.Client.Notification.Requests;
 using Autodesk.Http;
-using Autodesk.Model;
 using Unity;
 using PubnubApi;
 using PubnubApi.Security.Crypto;
@@ -309,8 +307,8 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource
 
         private List<KeyValuePair<string, string>> GetParameters(IRequestMetadata data)
         {
-            // Only the first value of each parameter is signed; a key with no values throws.
-            return data.Parameters.Select(kv => new KeyValuePair<string, string>(kv.Key, kv.Value.First())).ToList();
+            // Each parameter is signed with its value.
+            return data.Parameters.Select(kv => new KeyValuePair<string, string>(kv.Key, kv.Value)).ToList();
         }
     }
 }
