@@ -1,6 +1,7 @@
 using System;
 using Autodesk.Extensions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace Autodesk.C4R.PAC.Core
 {
@@ -25,6 +26,7 @@ namespace Autodesk.C4R.PAC.Core
             TimeStamp = timeStamp;
         }
 
+        [JsonConverter(typeof(StringEnumConverter))]
         public Activity Activity { get; }
 
         public string ActivityContext { get; }

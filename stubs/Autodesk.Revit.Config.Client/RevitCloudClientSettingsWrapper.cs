@@ -5,7 +5,7 @@
 //     "dataStorageProviders": { "<region>": "S3" },
 //     "revitAccelerator": { "settings": { "<name>": value }, "help": { "endpoint": "..." } } }
 // The file accessor reads it from the file that appSettings "RevitCloudConfigFile" names (by default
-// RevitCloudConfig.json beside the program); the service accessor gets it from the address it is given.
+// RevitCloudConfig.json; relative to the program's folder); the service accessor gets it from the address it is given.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -112,7 +112,7 @@ namespace Autodesk.Revit.Config.Client
         }
 
         private static string ConfigFilePath() =>
-            ConfigurationManager.AppSettings["RevitCloudConfigFile"] ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RevitCloudConfig.json");
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["RevitCloudConfigFile"] ?? "RevitCloudConfig.json");
 
         private class Accessor : IRevitConfigSettingsAccessor
         {

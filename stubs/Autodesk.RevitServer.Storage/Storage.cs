@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Autodesk.Dorvanex.Http;
 
@@ -44,24 +43,16 @@ namespace Autodesk.RevitServer.Storage.S3
     }
 
     /// <summary>
-    ///     Hashes the downloaded data.
+    ///     The hashing the storage checks downloads with.
     /// </summary>
     public class StreamHasher
     {
-        private readonly S3HashingAlgorithm _algorithm;
-
         public StreamHasher(S3HashingAlgorithm algorithm)
         {
-            _algorithm = algorithm;
+            Algorithm = algorithm;
         }
 
-        public string Hash(Stream stream)
-        {
-            using (var sha = SHA256.Create())
-            {
-                return Convert.ToBase64String(sha.ComputeHash(stream));
-            }
-        }
+        public S3HashingAlgorithm Algorithm { get; }
     }
 
     public class S3DataStorage : IDataStorage
