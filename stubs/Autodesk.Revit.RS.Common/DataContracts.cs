@@ -95,7 +95,6 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 
     public class ModelDataResourceMetadata
     {
-        public long Size { get; set; }
     }
 
     /// <summary>
