@@ -171,7 +171,7 @@ namespace Autodesk.C4R.PAC.Core
             {
                 try
                 {
-                    // ActivityContext is expected as "x|modelGuid|streamName". Any entry with
+                    // ActivityContext is expected as "modelGuid|episodeGuid|streamName". Any entry with
                     // fewer than three non-blank parts is ignored.
                     var stream = value.ActivityContext.Split('|');
                     if (stream == null || stream.Length < 3)
@@ -182,7 +182,7 @@ namespace Autodesk.C4R.PAC.Core
                     {
                         return;
                     }
-                    var modelGuid = stream[1].Trim();
+                    var modelGuid = stream[0].Trim();
                     var streamName = stream[2].Trim();
                     // Only requests for this strategy's model count toward convergence.
                     if (_modelGuid == modelGuid)

@@ -382,6 +382,7 @@ namespace Autodesk.C4R.PAC.Core
                 if (_fileSystem.Directory.Exists(modelDir)) // check to prevent multiple deletion
                 {
                     _fileSystem.Directory.Delete(modelDir, recursive: true);
+                    OnRemoveModelEventHandler?.Invoke(this, modelToDelete);
                 }
 
                 return modelSize;

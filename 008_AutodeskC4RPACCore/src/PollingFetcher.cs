@@ -113,13 +113,16 @@ namespace Autodesk.C4R.PAC.Core
             var modelIdentity = new ModelIdentity(new GUIDValue(Guid.Parse(cacheMetadata.ModelGuid)));
             var pacCacheManager = PACHelper.GetCacheModelManager(cacheMetadata.ProjectLocation, modelIdentity.IdentityGUID.GUID, cacheMetadata.CacheLocations);
 
-            // With no version recorded in the version file, every cache location is unregistered
-            // from the cache manager before the full fetch rebuilds it.
+            // With no version recorded in the version file, every file of each cache location is
+            // unregistered from the cache manager (which deletes it) before the full fetch rebuilds it.
             if (pacCacheManager.LatestVersion == null)
             {
-                foreach (var cacheLocation in cacheMetadata.CacheLocations)
+                foreach (var cacheLocation in cacheMetadata.CacheLocations.Where(_fileSystem.Directory.Exists))
                 {
-                    _cacheManager.Remove(cacheLocation);
+                    foreach (var file in _fileSystem.Directory.GetFiles(cacheLocation, "*", System.IO.SearchOption.AllDirectories))
+                    {
+                        _cacheManager.Remove(file);
+                    }
                 }
             }
 

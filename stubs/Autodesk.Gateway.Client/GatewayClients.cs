@@ -1,9 +1,12 @@
 // Stand-in for the vendor's gateway clients (not served): only the types and members the cache service core (008)
-// calls. Registering a client builds it from its three-legged options; its calls to the cloud are not made here:
-// they throw NotSupportedException until the fetch paths get their working replacements ([cache-2]).
+// calls. Registering a client builds it from its three-legged options. A call runs the handlers the options' pipeline
+// modifiers add, signs with the options' signer and GETs its route (this stand-in's own) from the options' host, the
+// gateway (stubs/GatewayServer), reading the JSON answer into the response.
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Autodesk.Gateway.Client.Entities;
 using Autodesk.Gateway.Client.Forge;
@@ -11,8 +14,10 @@ using Autodesk.Gateway.Client.Notification;
 using Autodesk.Gateway.Client.Notification.Requests;
 using Autodesk.Gateway.Client.Shared;
 using Autodesk.Http;
+using Autodesk.Http.Pipeline;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 
 namespace Autodesk.Gateway.Client.Shared
 {
@@ -67,10 +72,12 @@ namespace Autodesk.Gateway.Client
     }
 
     /// <summary>
-    ///     A client whose calls to the cloud have no replacement yet.
+    ///     A client of the gateway: each call goes through the pipeline's handlers and the signer.
     /// </summary>
     public abstract class GatewayClientBase
     {
+        private static readonly HttpClient Client = new HttpClient();
+
         protected GatewayClientBase(ThreeLeggedOptions options, IRestRequestSigner signer)
         {
             Options = options;
@@ -80,8 +87,42 @@ namespace Autodesk.Gateway.Client
         public ThreeLeggedOptions Options { get; }
         public IRestRequestSigner Signer { get; }
 
-        protected Task<T> NotReplaced<T>(string call) =>
-            throw new NotSupportedException($"{call}: the gateway's replacement comes with the fetch paths ([cache-2]).");
+        /// <summary>
+        ///     GETs the route (path and query) with the request's headers, those the handlers add and the signature.
+        /// </summary>
+        protected async Task<T> GetAsync<T>(GatewayRequest request, string route) where T : GatewayResponse, new()
+        {
+            var context = new ClientContext();
+            foreach (var header in request.Headers) context.RequestContext.Request.Headers[header.Key] = header.Value;
+            var pipeline = new Pipeline();
+            Options.RestClientOptions.PipelineModifiers?.ForEach(modify => modify(pipeline, null));
+            foreach (var handler in pipeline.Handlers) await handler.PreInvokeAsync(context, CancellationToken.None).ConfigureAwait(false);
+            var host = Options.RestClientOptions.Host;
+            using (var message = new HttpRequestMessage(HttpMethod.Get, $"{host.Scheme}://{host.Host}:{host.Port}{host.Path?.TrimEnd('/')}{route}"))
+            {
+                foreach (var header in context.RequestContext.Request.Headers) message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                var signature = await Signer.SignAsHeader(context, CancellationToken.None).ConfigureAwait(false);
+                if (signature.HasValue) message.Headers.Authorization = signature.Value;
+                using (var response = await Client.SendAsync(message).ConfigureAwait(false))
+                {
+                    var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var result = response.IsSuccessStatusCode ? JsonConvert.DeserializeObject<T>(body) : new T();
+                    result.StatusCode = response.StatusCode;
+                    return result;
+                }
+            }
+        }
+
+        private class ClientContext : IRestClientContext
+        {
+            public RestRequestContext RequestContext { get; } = new RestRequestContext();
+        }
+
+        private class Pipeline : IRestClientPipeline
+        {
+            public List<RestClientPipelineDelegatingHandler> Handlers { get; } = new List<RestClientPipelineDelegatingHandler>();
+            public void AddHandlerFirst(RestClientPipelineDelegatingHandler handler) => Handlers.Insert(0, handler);
+        }
     }
 
     public abstract class GatewayResponse
@@ -141,7 +182,8 @@ namespace Autodesk.Gateway.Client.Forge
         private class ForgeDmClient : GatewayClientBase, IForgeDmClient
         {
             public ForgeDmClient(ThreeLeggedOptions options, IRestRequestSigner signer) : base(options, signer) { }
-            public Task<GetItemResponse> GetVersionItemAsync(GetVersionItemRequest request) => NotReplaced<GetItemResponse>(nameof(GetVersionItemAsync));
+            public Task<GetItemResponse> GetVersionItemAsync(GetVersionItemRequest request) =>
+                GetAsync<GetItemResponse>(request, $"/data/v1/projects/{Uri.EscapeDataString(request.ProjectId)}/versions/{Uri.EscapeDataString(request.VersionId.ToString())}/item");
         }
     }
 }
@@ -199,8 +241,10 @@ namespace Autodesk.Gateway.Client.Notification
         {
             public NotificationClient(ThreeLeggedOptions options, IRestRequestSigner signer) : base(options, signer) { }
             public Task<GetChannelConfigurationResponse> GetChannelConfigurationAsync(GetChannelConfigurationRequest request) =>
-                NotReplaced<GetChannelConfigurationResponse>(nameof(GetChannelConfigurationAsync));
-            public Task<GetChannelResponse> GetChannelV2Async(GetChannelRequestV2 request) => NotReplaced<GetChannelResponse>(nameof(GetChannelV2Async));
+                GetAsync<GetChannelConfigurationResponse>(request, "/notification/v1/channelconfiguration");
+            public Task<GetChannelResponse> GetChannelV2Async(GetChannelRequestV2 request) =>
+                GetAsync<GetChannelResponse>(request, $"/notification/v2/projects/{request.ProjectId}/models/{request.ModelId}/channel" +
+                    $"?skipChannelCreation={request.SkipChannelCreation}&versionUrn={Uri.EscapeDataString(request.VersionUrn ?? string.Empty)}");
         }
     }
 }

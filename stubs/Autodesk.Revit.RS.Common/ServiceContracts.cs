@@ -1,5 +1,6 @@
 // Stand-in for the model service's service contract and client proxies (vendor library, not served): only the
-// members the cache service core (008) calls. A proxy is a WCF channel to the address it is given.
+// members the cache service core (008) calls. A proxy is a WCF channel to the address it is given, or the service
+// itself where one was served in process at that address (Serve: the model service's replacement, stubs/ModelServices).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -56,6 +57,15 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
         public static ProxyProvider Instance { get; } = new ProxyProvider();
 
         private readonly ConcurrentDictionary<Type, Uri> _addresses = new ConcurrentDictionary<Type, Uri>();
+        private readonly ConcurrentDictionary<string, object> _served = new ConcurrentDictionary<string, object>();
+
+        /// <summary>
+        ///     Serves the service in process: proxies of T to the address call it.
+        /// </summary>
+        public void Serve<T>(Uri address, T service)
+        {
+            _served[address.AbsoluteUri.TrimEnd('/')] = service;
+        }
 
         /// <summary>
         ///     A proxy of the service at the address, over HTTP, its replies buffered or streamed.
@@ -63,6 +73,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
         public IClientProxy<T> CreateClientProxy<T>(Uri address, bool streamed)
         {
             _addresses[typeof(T)] = address;
+            if (_served.TryGetValue(address.AbsoluteUri.TrimEnd('/'), out var served) && served is T service)
+            {
+                return new ServedProxy<T>(service);
+            }
             var binding = new BasicHttpBinding
             {
                 TransferMode = streamed ? TransferMode.Streamed : TransferMode.Buffered,
@@ -81,6 +95,20 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
                 throw new InvalidOperationException($"No proxy of {typeof(T).Name} was created.");
             }
             return new Uri(address.AbsoluteUri.TrimEnd('/') + "/" + action.ActionName);
+        }
+
+        private class ServedProxy<T> : IClientProxy<T>
+        {
+            public ServedProxy(T service)
+            {
+                Proxy = service;
+            }
+
+            public T Proxy { get; }
+
+            public void Dispose()
+            {
+            }
         }
 
         private class ClientProxy<T> : IClientProxy<T>

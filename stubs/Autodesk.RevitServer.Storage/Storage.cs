@@ -1,6 +1,7 @@
 // Stand-in for the model storage client (vendor library, not served): only the members the cache service core (008)
 // calls. The S3 storage downloads the signed link over HTTP (a failure status throws the framework's
-// HttpRequestStatusException); the file-system storage copies the file a file: link names.
+// HttpRequestStatusException); the file-system storage copies the file a file: link names. Both create the target's
+// folder.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -17,7 +18,7 @@ namespace Autodesk.RevitServer.Storage
     public interface IDataStorage
     {
         /// <summary>
-        ///     Writes the data the request names to the file.
+        ///     Writes the data the request names to the file, creating its folder.
         /// </summary>
         Task GetFileAsync(GetDataRequest request, string filePath);
     }
@@ -29,6 +30,7 @@ namespace Autodesk.RevitServer.Storage.FileSystem
     {
         public Task GetFileAsync(GetDataRequest request, string filePath)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             File.Copy(request.Uri.LocalPath, filePath, true);
             return Task.FromResult(0);
         }
@@ -73,6 +75,7 @@ namespace Autodesk.RevitServer.Storage.S3
                 {
                     throw new HttpRequestStatusException(response.StatusCode);
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 using (var file = File.Create(filePath))
                 {
                     await response.Content.CopyToAsync(file).ConfigureAwait(false);

@@ -1,7 +1,10 @@
-// Stand-in for the gateway's feature-flag and analytics services, which can't be reached here: a local HTTP server
-// holding its state in memory. GET {path}/featureflags/{name} answers isEnabled from the flags set on it (per the
-// x-ads-acm-namespace header when one is sent; the defaultResult query when the flag is unknown), and
-// POST {path}/analytics keeps the posted properties. Every request is recorded with its headers.
+// Stand-in for the gateway's feature-flag, analytics, data management and notification services, which can't be
+// reached here: a local HTTP server holding its state in memory. GET {path}/featureflags/{name} answers isEnabled from
+// the flags set on it (per the x-ads-acm-namespace header when one is sent; the defaultResult query when the flag is
+// unknown), and POST {path}/analytics keeps the posted properties. GET {path}/data/v1/projects/{project}/versions/{urn}/item
+// answers the item's tip version set on it, GET {path}/notification/v1/channelconfiguration the push channels'
+// configuration and GET {path}/notification/v2/projects/{project}/models/{model}/channel the model's channel (404 for
+// what was not set). Every request is recorded with its headers.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,6 +29,9 @@ namespace GatewayServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, bool> _flags = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private readonly string _path;
+        private readonly Dictionary<string, string> _tips = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> _channels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private object _channelConfiguration;
 
         /// <param name="address">Where to listen, e.g. http://127.0.0.1:18390/gateway/.</param>
         public Server(Uri address)
@@ -47,6 +53,22 @@ namespace GatewayServer
             {
                 _flags[featureNamespace + "/" + name] = enabled;
             }
+        }
+
+        /// <summary>The tip version of the item that the project's version belongs to.</summary>
+        public void SetTip(string project, string versionUrn, string tipUrn)
+        {
+            lock (_tips) _tips[project + "/" + versionUrn] = tipUrn;
+        }
+
+        public void SetChannelConfiguration(string subscribeKey, string cipherKey, int presenceTimeout, int heartbeatInterval)
+        {
+            _channelConfiguration = new { subscribeKey, cipherKey, presenceTimeout, heartbeatInterval };
+        }
+
+        public void SetChannel(Guid model, string channelId)
+        {
+            lock (_channels) _channels[model.ToString()] = channelId;
         }
 
         private async Task Serve()
@@ -114,6 +136,25 @@ namespace GatewayServer
                 }
 
                 return (200, JsonConvert.SerializeObject(new { received = properties.Count }));
+            }
+
+            string found = null;
+            if (request.Method == "GET" && route.Length == 7 && route[0] == "data" && route[2] == "projects" && route[6] == "item")
+            {
+                lock (_tips) _tips.TryGetValue(Uri.UnescapeDataString(route[3]) + "/" + Uri.UnescapeDataString(route[5]), out found);
+                return found == null ? (404, "{\"message\":\"No such version\"}") : (200, JsonConvert.SerializeObject(new { item = new { tip = new { id = found } } }));
+            }
+
+            if (request.Method == "GET" && route.Length == 3 && route[0] == "notification" && route[2] == "channelconfiguration")
+            {
+                var configuration = _channelConfiguration;
+                return configuration == null ? (404, "{\"message\":\"No channel configuration\"}") : (200, JsonConvert.SerializeObject(configuration));
+            }
+
+            if (request.Method == "GET" && route.Length == 7 && route[0] == "notification" && route[6] == "channel")
+            {
+                lock (_channels) _channels.TryGetValue(route[5], out found);
+                return found == null ? (404, "{\"message\":\"No channel\"}") : (200, JsonConvert.SerializeObject(new { channelId = found }));
             }
 
             return (404, "{\"message\":\"No such route\"}");

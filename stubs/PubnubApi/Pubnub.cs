@@ -1,6 +1,8 @@
 // Stand-in for the push-messaging SDK (PubnubApi, not served): only the members the cache service core (008) calls.
 // It connects to no network: it keeps its configuration, listeners and subscribed channels in memory, and a
-// subscribe or unsubscribe reports its status to the listeners.
+// subscribe or unsubscribe reports its status to the listeners. The push service itself is this process: a state one
+// client sets on a channel (SetPresenceState) reaches, as a "state-change" presence event, the listeners of every
+// client subscribed to that channel under the same subscribe key.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +93,7 @@ namespace PubnubApi
 
     public class Pubnub
     {
+        private static readonly Dictionary<string, HashSet<Pubnub>> Subscribers = new Dictionary<string, HashSet<Pubnub>>();
         private readonly List<SubscribeCallback> _listeners = new List<SubscribeCallback>();
         private readonly HashSet<string> _channels = new HashSet<string>();
 
@@ -108,6 +111,24 @@ namespace PubnubApi
 
         public void UnsubscribeAll<T>() => Change(SubscribedChannels.ToArray(), false);
 
+        public SetPresenceStateOperation SetPresenceState() => new SetPresenceStateOperation(this);
+
+        internal void Publish(string[] channels, Dictionary<string, object> state)
+        {
+            foreach (var channel in channels)
+            {
+                Pubnub[] subscribers;
+                lock (Subscribers) subscribers = Subscribers.TryGetValue(channel, out var set) ? set.ToArray() : new Pubnub[0];
+                foreach (var subscriber in subscribers.Where(s => s.Configuration.SubscribeKey == Configuration.SubscribeKey))
+                {
+                    SubscribeCallback[] listeners;
+                    lock (subscriber._listeners) listeners = subscriber._listeners.ToArray();
+                    foreach (var listener in listeners)
+                        listener.Presence(subscriber, new PNPresenceEventResult { Event = "state-change", Channel = channel, State = state });
+                }
+            }
+        }
+
         internal void Change(string[] channels, bool subscribe)
         {
             lock (_channels)
@@ -115,6 +136,11 @@ namespace PubnubApi
                 foreach (var channel in channels)
                 {
                     if (subscribe) _channels.Add(channel); else _channels.Remove(channel);
+                    lock (Subscribers)
+                    {
+                        if (!Subscribers.TryGetValue(channel, out var set)) Subscribers[channel] = set = new HashSet<Pubnub>();
+                        if (subscribe) set.Add(this); else set.Remove(this);
+                    }
                 }
             }
             var status = new PNStatus
@@ -145,6 +171,21 @@ namespace PubnubApi
         public SubscribeOperation<T> WithPresence() => this;
 
         public void Execute() => _pubnub.Change(_channels, _subscribe);
+    }
+
+    public class SetPresenceStateOperation
+    {
+        private readonly Pubnub _pubnub;
+        private string[] _channels = new string[0];
+        private Dictionary<string, object> _state = new Dictionary<string, object>();
+
+        internal SetPresenceStateOperation(Pubnub pubnub) { _pubnub = pubnub; }
+
+        public SetPresenceStateOperation Channels(string[] channels) { _channels = channels; return this; }
+
+        public SetPresenceStateOperation State(Dictionary<string, object> state) { _state = state; return this; }
+
+        public void Execute() => _pubnub.Publish(_channels, _state);
     }
 }
 

@@ -110,11 +110,11 @@ namespace Autodesk.C4R.PAC.Core.Polling
                                                          .Select(m => m.ModelGuid)
                                                          .ToList();
 
-            // Limiting this to models subscribed but quiet keeps the hourly fallback from
-            // overriding a live channel that has reported activity.
+            // Leaving out models not subscribed keeps the hourly fallback to models subscribed but
+            // quiet and to those the live channel never tracks (controlled links).
             var defaultModelsWithActivityPresent = _defaultEventSource.GetModelStatuses().Where(m => m.PollingStatus == PollingStatus.EventsPresent)
                                                                                          .Select(m => m.ModelGuid)
-                                                                                         .Intersect(pubnubNotActiveModels)
+                                                                                         .Except(pubnubDisconnectedModels)
                                                                                          .ToList();
             var statisticEventSourceActiveModels = _statisticsEventSource.GetModelStatuses().Where(m => m.PollingStatus == PollingStatus.EventsPresent)
                                                                                          .Select(m => m.ModelGuid)
