@@ -26,7 +26,7 @@ namespace Autodesk.C4R.PAC.Core.Tests
     ///     The core as the service host starts it: a child execution context holding the host's logger and sign-in,
     ///     initialized by <see cref="PacApplication"/>, over the folder and cloud configuration the App.config names.
     /// </summary>
-    public class PacCoreTests : IDisposable
+    public partial class PacCoreTests : IDisposable
     {
         private const string Project = "22222222-2222-2222-2222-222222222222";
         private const string Episode = "33333333-3333-3333-3333-333333333333";
@@ -51,10 +51,11 @@ namespace Autodesk.C4R.PAC.Core.Tests
         public void Dispose()
         {
             _context?.Container.Dispose();
+            _gateway?.Dispose();
             Thread.CurrentThread.CurrentUICulture = _culture;
         }
 
-        private IExecutionContext Start(string cloudSettings = "{}", string localSettings = null, string help = null)
+        private IExecutionContext Start(string cloudSettings = "{}", string localSettings = null, string help = null, string cloud = "")
         {
             if (Directory.Exists(Folder))
             {
@@ -62,7 +63,7 @@ namespace Autodesk.C4R.PAC.Core.Tests
             }
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pac-tests-cloud.json"),
-                $"{{ \"revitAccelerator\": {{ \"settings\": {cloudSettings}, \"help\": {help ?? "null"} }} }}");
+                $"{{ {cloud}\"revitAccelerator\": {{ \"settings\": {cloudSettings}, \"help\": {help ?? "null"} }} }}");
             if (localSettings != null)
             {
                 File.WriteAllText(ConfigFile, localSettings);
