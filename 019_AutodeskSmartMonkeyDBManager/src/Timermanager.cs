@@ -180,9 +180,9 @@ namespace Autodesk.SmartMonkey.DBManager
                 // flag on, so the first tick after starting still fetches once.
                 if (MessagingBroker.IsPushNotificationEnabled())
                 {
-                    if (MessagingBroker.IsFlagOn(MessageType.NotificationMessage))
+                    if (MessagingBroker.IsFlagOn(MessageType.NOTIFICATION))
                     {
-                        MessagingBroker.TurnOffFlag(MessageType.NotificationMessage);
+                        MessagingBroker.TurnOffFlag(MessageType.NOTIFICATION);
                     }
                     else
                     {
@@ -288,7 +288,7 @@ namespace Autodesk.SmartMonkey.DBManager
             // push.
             if (MessagingBroker.IsPushNotificationEnabled())
             {
-                MessagingBroker.TurnOnFlag(MessageType.NotificationMessage);
+                MessagingBroker.TurnOnFlag(MessageType.NOTIFICATION);
             }
 
             // The polling interval depends on whether push is enabled.

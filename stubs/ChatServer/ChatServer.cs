@@ -68,6 +68,9 @@ namespace ChatServer
         /// <summary>What GET /version answers (404 while unset).</summary>
         public ClientVersionControlDTO ClientVersion { get; set; }
 
+        /// <summary>What GET /notprops answers, the push service's settings (404 while unset).</summary>
+        public NotPropsDTO NotProps { get; set; }
+
         /// <summary>The heartbeats received, by user id.</summary>
         public Dictionary<string, int> Heartbeats { get; } = new Dictionary<string, int>();
 
@@ -197,6 +200,8 @@ namespace ChatServer
                     return (200, JsonConvert.DeserializeObject<List<string>>(body).Where(_users.ContainsKey).Select(id => _users[id]).ToList());
                 case "POST users/map":
                     return (200, JsonConvert.DeserializeObject<List<UserDTO>>(body).Select(u => _users[Register(u, false).UserId.ToString()]).ToList());
+                case "GET notprops":
+                    return NotProps == null ? (404, (object)"no push settings") : (200, NotProps);
                 case "GET users/{}/activityfilters":
                     return (200, Get(_filters, path[1]));
                 case "PUT me/status":

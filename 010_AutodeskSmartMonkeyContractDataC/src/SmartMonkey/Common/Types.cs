@@ -67,6 +67,6 @@ namespace SmartMonkey.Common
     {
         public string CentralModelId { get; set; }
         public string CentralFileName { get; set; }
-        public string ProjectId { get; set; }
+        public Guid? ProjectId { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using Autodesk.Dorvanex.A360Client;
 using Autodesk.Dorvanex.A360Client.DTO;
 using Autodesk.Dorvanex.A360Client.HubClient;
 using Autodesk.Dorvanex.A360Client.ProjectClient;
-using Autodesk.SmartMonkey.Common;
 using Autodesk.SmartMonkey.Contract.DataContracts;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.DBAPI;

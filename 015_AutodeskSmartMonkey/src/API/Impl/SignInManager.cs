@@ -14,7 +14,6 @@ using Autodesk.SmartMonkey.Service.Interface;
 using Autodesk.SmartMonkey.SingleSignOn;
 using Autodesk.SmartMonkey.Utility;
 using Autodesk.SmartMonkey.Version;
-using Microsoft.Practices.Prism.Events;
 using SmartMonkey.Common;
 using SmartMonkeyDB.Interface;
 
@@ -27,6 +26,7 @@ namespace Autodesk.SmartMonkey.API.Impl
     {
         private SMKSignInStatus m_signInStatus;
         private IProjectService _projectService;
+        private readonly SmartMonkeySingleSignOnObserver _observer = new SmartMonkeySingleSignOnObserver();
 
         [System.Runtime.InteropServices.DllImportAttribute("winInet.dll")]
         static extern bool InternetGetConnectedState(ref int dwFlag, int dwReserved);
@@ -72,7 +72,7 @@ namespace Autodesk.SmartMonkey.API.Impl
         /// </summary>
         public void RegisterOxygenObserver()
         {
-            ManageWebServiceUI.GetInstance().AddObserver(new SmartMonkeySingleSignOnObserver());
+            ManageWebServiceUI.GetInstance().AddObserver(_observer);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Autodesk.SmartMonkey.API.Impl
         /// </summary>
         public void UnRegisterOxygenObserver()
         {
-            ManageWebServiceUI.GetInstance().RemoveObserver(new SmartMonkeySingleSignOnObserver());
+            ManageWebServiceUI.GetInstance().RemoveObserver(_observer);
         }
 
         /// <summary>
@@ -447,6 +447,15 @@ namespace Autodesk.SmartMonkey.API.Impl
 
         private void OnNetworkBroken(NetworkBrokenEventArgs args)
         {
+            // A recovery (the service available again) keeps the credential and signs in again if the outage signed out.
+            if (args.isSMKServiceAvailable)
+            {
+                if (IsSignedInA360() && !IsSignedInSMK())
+                {
+                    FollowupA360SignIn(true);
+                }
+                return;
+            }
             //It is triggered sign out by server connection down
             CompleteSignOut(args.isSMKServiceAvailable);
         }

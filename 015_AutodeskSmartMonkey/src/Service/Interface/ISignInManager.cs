@@ -4,7 +4,9 @@ using Autodesk.SmartMonkey.DBAPI;
 namespace Autodesk.SmartMonkey.Service.Interface
 {
     /// <summary>
-    /// SignedIn is last; the other values are failure or in-between states.
+    /// SignedIn is last; the other values are failure or in-between states. Other names of the same states:
+    /// ServiceUnavailable also NotNetworkReady, ServerLocationResolveFailed, SignInFailed, SignInDataLoadFailed;
+    /// SignedOut also SignInAborted; ProcessingSignOut also BeginSigningOut.
     /// </summary>
     public enum SMKSignInStatus
     {

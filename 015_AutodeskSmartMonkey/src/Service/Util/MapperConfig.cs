@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using AutoMapper;
-using Autodesk.SmartMonkey.Model.ViewModel;
 using Autodesk.SmartMonkey.Utility;
 
 namespace Autodesk.SmartMonkey.Service.Util
