@@ -89,6 +89,14 @@ namespace ChatServer
             }
         }
 
+        /// <summary>While false, the sign-in (POST /users) answers 503, as a server down for it.</summary>
+        public bool SignInAvailable { get; set; } = true;
+
+        public List<UserDTO> Users
+        {
+            get { lock (_lock) return _users.Values.ToList(); }
+        }
+
         public UserDTO GetUser(string userId)
         {
             lock (_lock)
@@ -181,7 +189,7 @@ namespace ChatServer
                 case "GET version":
                     return ClientVersion == null ? (404, (object)"no version") : (200, ClientVersion);
                 case "POST users":
-                    return (200, Register(JsonConvert.DeserializeObject<UpdateSmartMonkeyUserParams>(body).user, true));
+                    return SignInAvailable ? (200, Register(JsonConvert.DeserializeObject<UpdateSmartMonkeyUserParams>(body).user, true)) : (503, (object)"sign-in unavailable");
             }
 
             string me = Authenticate(request);

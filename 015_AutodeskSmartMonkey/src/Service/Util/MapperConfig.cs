@@ -14,6 +14,9 @@ namespace Autodesk.SmartMonkey.Service.Util
         {
             try
             {
+                // AutoMapper 8's static mapper needs its configuration made once first; the panel has no maps.
+                Mapper.Reset();
+                Mapper.Initialize(configuration => { });
                 Mapper.AssertConfigurationIsValid();
             }
             catch (AutoMapperConfigurationException ex)
