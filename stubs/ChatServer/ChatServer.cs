@@ -68,6 +68,9 @@ namespace ChatServer
         /// <summary>What GET /version answers (404 while unset).</summary>
         public ClientVersionControlDTO ClientVersion { get; set; }
 
+        /// <summary>What GET /notprops answers, the push service's settings (404 while unset).</summary>
+        public NotPropsDTO NotProps { get; set; }
+
         /// <summary>The heartbeats received, by user id.</summary>
         public Dictionary<string, int> Heartbeats { get; } = new Dictionary<string, int>();
 
@@ -84,6 +87,14 @@ namespace ChatServer
                 TemporaryCredentialsDTO credentials;
                 return accessKeyId != null && _issuedStorageCredentials.TryGetValue(accessKeyId, out credentials) && credentials.Expiration > DateTime.UtcNow;
             }
+        }
+
+        /// <summary>While false, the sign-in (POST /users) answers 503, as a server down for it.</summary>
+        public bool SignInAvailable { get; set; } = true;
+
+        public List<UserDTO> Users
+        {
+            get { lock (_lock) return _users.Values.ToList(); }
         }
 
         public UserDTO GetUser(string userId)
@@ -178,7 +189,7 @@ namespace ChatServer
                 case "GET version":
                     return ClientVersion == null ? (404, (object)"no version") : (200, ClientVersion);
                 case "POST users":
-                    return (200, Register(JsonConvert.DeserializeObject<UpdateSmartMonkeyUserParams>(body).user, true));
+                    return SignInAvailable ? (200, Register(JsonConvert.DeserializeObject<UpdateSmartMonkeyUserParams>(body).user, true)) : (503, (object)"sign-in unavailable");
             }
 
             string me = Authenticate(request);
@@ -197,6 +208,8 @@ namespace ChatServer
                     return (200, JsonConvert.DeserializeObject<List<string>>(body).Where(_users.ContainsKey).Select(id => _users[id]).ToList());
                 case "POST users/map":
                     return (200, JsonConvert.DeserializeObject<List<UserDTO>>(body).Select(u => _users[Register(u, false).UserId.ToString()]).ToList());
+                case "GET notprops":
+                    return NotProps == null ? (404, (object)"no push settings") : (200, NotProps);
                 case "GET users/{}/activityfilters":
                     return (200, Get(_filters, path[1]));
                 case "PUT me/status":
