@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.Events;
 
 namespace Autodesk.SmartMonkey.Events
 {

@@ -300,7 +300,7 @@ namespace Autodesk.SmartMonkey.ViewModels
             int compare = -((int)x.WorkingModelCategory).CompareTo((int)y.WorkingModelCategory);
             // Members with no category stay tied here and the next comparer in the chain decides
             // their order.
-            if (compare == 0 && x.WorkingModelCategory != ModelCategory.NoneCategory)
+            if (compare == 0 && x.WorkingModelCategory != ModelCategory.NoneActive)
             {
                 // compare by working model name if they are under the same model category.
                 return MembershipDecoratorExtension.GetModelName(x).CompareTo(MembershipDecoratorExtension.GetModelName(y));

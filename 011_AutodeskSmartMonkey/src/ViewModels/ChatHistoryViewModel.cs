@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
 
-using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using API = Autodesk.SmartMonkey.API;
@@ -19,7 +18,6 @@ using SMResource = Autodesk.SmartMonkey.Resources;
 using Autodesk.SmartMonkey.Contract.DataContracts;
 using Autodesk.SmartMonkey.Events;
 using Autodesk.SmartMonkey.Utility;
-using GlobalDef = Autodesk.SmartMonkey.Common.GlobalDefinition;
 using SMCommon = global::SmartMonkey.Common;
 using Autodesk.SmartMonkey.Service.Interface;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Autodesk.SmartMonkey.DB;
-using GlobalDef = Autodesk.SmartMonkey.Common.GlobalDefinition;
 
 namespace Autodesk.SmartMonkey.ViewModels
 {

@@ -41,7 +41,7 @@ namespace Autodesk.SmartMonkey.ViewModels
         {
             get
             {
-                if (m_contact != null || m_contact.OnlineStatus == UserOnlineStatus.Offline)
+                if (m_contact != null && m_contact.OnlineStatus != UserOnlineStatus.Offline)
                 {
                     return new string[] { m_contact.GetId() };
                 }
@@ -113,7 +113,7 @@ namespace Autodesk.SmartMonkey.ViewModels
         {
             get
             {
-                return ChatType.Private;
+                return ChatType.OneOnOne;
             }
         }
 
@@ -184,7 +184,7 @@ namespace Autodesk.SmartMonkey.ViewModels
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Id == null ? 0 : Id.GetHashCode();
         }
     }
 }

@@ -132,7 +132,7 @@ namespace Autodesk.SmartMonkey.ViewModels
 
         public ChatType ChatType
         {
-            get { return ChatType.Group; }
+            get { return ChatType.Project; }
         }
 
         public bool CanVideoChat
@@ -169,7 +169,7 @@ namespace Autodesk.SmartMonkey.ViewModels
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Id == null ? 0 : Id.GetHashCode();
         }
     }
 }

@@ -328,7 +328,7 @@ namespace Autodesk.SmartMonkey.ViewModels
         private MessageType GetMessageType(string filterId)
         {
             // Any filter id other than the personal one maps to the project message.
-            return filterId == "A69A0E97-C2D8-4633-9B3C-F736428E9E77" ? MessageType.PollActivityMeMessage : MessageType.PollActivityProjectMessage;
+            return filterId == "A69A0E97-C2D8-4633-9B3C-F736428E9E77" ? MessageType.ACTIVITY_ACTIVE_MODEL : MessageType.ACTIVITY_ACTIVE_PROJECT;
         }
 
         private void HandleProjectChangedEvent()
@@ -459,10 +459,10 @@ namespace Autodesk.SmartMonkey.ViewModels
 
             // Default Unread and Online.
             bool firstDefaultactivity = firstActivity.State == ActivityComplementState.Unread
-                                        && firstActivity.Availability == AvailabilityStatus.Online;
+                                        && firstActivity.Availability == AvailabilityStatus.Available;
 
             bool secondDefaultactivity = secondActivity.State == ActivityComplementState.Unread
-                                         && secondActivity.Availability == AvailabilityStatus.Online;
+                                         && secondActivity.Availability == AvailabilityStatus.Available;
 
             int compareResult = 0;
 

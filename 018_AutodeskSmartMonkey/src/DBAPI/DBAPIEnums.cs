@@ -68,7 +68,7 @@ namespace Autodesk.SmartMonkey.DBAPI
     }
 
     /// <summary>
-    /// The declaration order sets the numeric values, and NoneActive is the default.
+    /// The declaration order sets the numeric values, and NoneActive (also called NoneCategory) is the default.
     /// </summary>
     public enum ModelCategory
     {
