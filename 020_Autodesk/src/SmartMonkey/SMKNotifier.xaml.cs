@@ -2,7 +2,6 @@ namespace Autodesk.SmartMonkey
 {
     using Autodesk.UserControls;
     using Autodesk.SmartMonkey.ViewModels;
-    using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.Commands;
     using Autodesk.SmartMonkey.Events;
     using System;

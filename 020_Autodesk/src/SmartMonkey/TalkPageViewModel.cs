@@ -16,7 +16,6 @@ using Autodesk.SmartMonkey.ViewModels;
 using Microsoft.Practices.Prism.ViewModel;
 using SmartMonkey.Common;
 using Autodesk.SmartMonkey.Utility;
-using Autodesk.SmartMonkey.Resources.Lang;
 using System.Runtime.InteropServices;
 
 #endregion

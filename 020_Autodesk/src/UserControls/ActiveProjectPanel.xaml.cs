@@ -7,7 +7,6 @@ using Autodesk.SmartMonkey.DBAPI;
 using Autodesk.SmartMonkey.Events;
 using Autodesk.SmartMonkey.Utility;
 using Autodesk.SmartMonkey.ViewModels;
-using Microsoft.Practices.Prism.Events;
 using Autodesk.SmartMonkey.Utilities;
 
 

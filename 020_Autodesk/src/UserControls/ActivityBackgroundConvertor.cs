@@ -4,7 +4,6 @@ using Autodesk.SmartMonkey.Contract.DataContracts;
 using Autodesk.SmartMonkey.BinderValueConverter;
 using System.Windows;
 using Autodesk.SmartMonkey.DBAPI;
-using Autodesk.SmartMonkey.DB.EntityList;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.Resources;
 using System.Windows.Media;

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Autodesk.SmartMonkey.Helpers;
 using Autodesk.SmartMonkey.DBAPI;
 using Autodesk.SmartMonkey.Events;
 using DataContracts = Autodesk.SmartMonkey.Contract.DataContracts;

@@ -16,7 +16,6 @@ using Microsoft.Practices.Prism.Commands;
 using Autodesk.SmartMonkey.ViewModels;
 using Autodesk.SmartMonkey.Events;
 using Autodesk.SmartMonkey.Resources;
-using Microsoft.Practices.Prism.Events;
 
 namespace Autodesk.UserControls 
 {

@@ -10,7 +10,6 @@ using Autodesk.SmartMonkey.DBAPI;
 using Microsoft.Practices.Prism.Commands;
 using Autodesk.SmartMonkey.Resources;
 using Autodesk.SmartMonkey.Events;
-using Microsoft.Practices.Prism.Events;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 

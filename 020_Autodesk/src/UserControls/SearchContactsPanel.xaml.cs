@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Microsoft.Practices.Prism.Logging;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.DBAPI;
 using Autodesk.SmartMonkey.Service.Interface;

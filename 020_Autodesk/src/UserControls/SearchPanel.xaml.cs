@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MonkeyS.Utilities;
-using Microsoft.Practices.Prism.Logging;
 using System.Windows.Media.Animation;
-using SmartMonkey.Resources;
 using Autodesk.SmartMonkey.Events;
 
 namespace Autodesk.UserControls

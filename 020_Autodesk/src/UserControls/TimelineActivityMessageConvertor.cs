@@ -5,10 +5,8 @@ using Autodesk.SmartMonkey.BinderValueConverter;
 using SmartMonkey.Common;
 using System.Windows;
 using Autodesk.SmartMonkey.DBAPI;
-using Autodesk.SmartMonkey.DB.EntityList;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.Resources;
-using SmartMonkey.Common.DataTransObject.DBDataBinding;
 
 namespace Autodesk.UserControls
 {

@@ -5,7 +5,6 @@ using Autodesk.SmartMonkey.ViewModels;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Windows.Data;
-using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 namespace Autodesk.UserControls
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.DBAPI;
-using Autodesk.SmartMonkey.Contract.RestProxy;
 using Autodesk.SmartMonkey.Contract.DataContracts;
 using Autodesk.SmartMonkey.ViewModels;
 using Autodesk.SmartMonkey.Utility;

@@ -19,11 +19,13 @@ namespace Autodesk.SmartMonkey.UserControls
             // with.
             bool.TryParse(result.ToString(), out isAutoLoading);
             this.autoLoading.IsChecked = isAutoLoading;
+            this.topmost.IsChecked = Settings.Default.Topmost;
         }
 
         private void OnOK(object sender, RoutedEventArgs e)
         {
             Settings.Default.Topmost = (bool)this.topmost.IsChecked;
+            Settings.Default.Save();
             RegistryHelper.SetValue("AutoLoading", this.autoLoading.IsChecked.Value);
             // Setting DialogResult closes the dialog, and ShowDialog then returns true.
             this.DialogResult = true;

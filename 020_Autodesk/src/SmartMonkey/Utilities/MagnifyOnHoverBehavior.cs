@@ -130,5 +130,5 @@ namespace Autodesk.SmartMonkey.Utilities
     /// </summary>
     public class Behaviors : System.Collections.Generic.List<Behavior> { }
 
-    public class Triggers : System.Collections.Generic.List<TriggerBase> { }
+    public class Triggers : System.Collections.Generic.List<System.Windows.Interactivity.TriggerBase> { }
 }
