@@ -30,7 +30,7 @@ namespace Autodesk.SmartMonkey
             // status and the default avatar, resolved relative to the binding's base path.
             UserDTO user = new UserDTO();
             user.DisplayName = String.Empty;
-            user.Status = UserOnlineStatus.Online;
+            user.Status = UserOnlineStatus.Available;
             user.AvatarPath = "../Resources/Header/user_X25.png";
             this.m_userData = new UserDataBindingDecorator(user, null);
 

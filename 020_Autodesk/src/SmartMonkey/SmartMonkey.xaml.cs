@@ -265,7 +265,7 @@ namespace Autodesk.SmartMonkey
         }
 
         /// <summary>
-        /// Statuses not listed leave every panel as it is. BeginSigningOut does not touch the
+        /// Statuses not listed leave every panel as it is. ProcessingSignOut does not touch the
         /// notify icon, so it keeps whatever visibility it had.
         /// </summary>
         private void OnSignInStateChangedImpl()
@@ -273,11 +273,8 @@ namespace Autodesk.SmartMonkey
             SMKSignInStatus signInStatus = _signInManager.SignInStatus;
             switch (signInStatus)
             {
-                case SMKSignInStatus.NotNetworkReady:
-                case SMKSignInStatus.ServerLocationResolveFailed:
-                case SMKSignInStatus.SignInDataLoadFailed:
-                case SMKSignInStatus.SignInFailed:
-                case SMKSignInStatus.SignInAborted:
+                case SMKSignInStatus.ServiceUnavailable:
+                case SMKSignInStatus.SignedOut:
                     this.waitingPanel.Visibility = Visibility.Visible;
                     this.mainGrid.Visibility = Visibility.Hidden;
                     this.signoutWaitingPanel.Visibility = Visibility.Hidden;
@@ -289,7 +286,7 @@ namespace Autodesk.SmartMonkey
                     this.NotifyIcon.Visibility = Visibility.Visible;
                     this.signoutWaitingPanel.Visibility = Visibility.Hidden;
                     break;
-                case SMKSignInStatus.BeginSigningOut:
+                case SMKSignInStatus.ProcessingSignOut:
                     this.waitingPanel.Visibility = Visibility.Hidden;
                     this.mainGrid.Visibility = Visibility.Hidden;
                     this.signoutWaitingPanel.Visibility = Visibility.Visible;

@@ -85,7 +85,7 @@ namespace Autodesk.UserControls
             {
                 // Runs off the UI thread. The continuation runs only when the call faults, so
                 // t.Exception is non-null there and the failure is only logged.
-                Task.Factory.StartNew(() => RestfulAPI.SetOnlineStatus(UserOnlineStatus.Online))
+                Task.Factory.StartNew(() => RestfulAPI.SetOnlineStatus(UserOnlineStatus.Available))
                 .ContinueWith(t =>
                 {
                     Exception e = t.Exception.InnerException;
@@ -122,7 +122,7 @@ namespace Autodesk.UserControls
 
         private void OnStatusAvailable(object sender, RoutedEventArgs e)
         {
-            ChangeOnlineStatus(UserOnlineStatus.Online);
+            ChangeOnlineStatus(UserOnlineStatus.Available);
         }
 
         private void OnStatusBusy(object sender, RoutedEventArgs e)
@@ -154,7 +154,7 @@ namespace Autodesk.UserControls
 
         private void OnStatusSignOut(object sender, RoutedEventArgs e)
         {
-            m_headerData.UserData.OnlineStatus = UserOnlineStatus.Online; //reset so it's correct by default for next sign in
+            m_headerData.UserData.OnlineStatus = UserOnlineStatus.Available; //reset so it's correct by default for next sign in
             _signInManager.SignOutA360();
         }
 
@@ -218,7 +218,7 @@ namespace Autodesk.UserControls
 
         private void OnSignOut(SignOutEventArgs arg)
         {
-            m_headerData.UserData.OnlineStatus = UserOnlineStatus.Online; //reset so it's correct by default for next sign in
+            m_headerData.UserData.OnlineStatus = UserOnlineStatus.Available; //reset so it's correct by default for next sign in
             // Sign-out returns to the project panel and reloads the header, which shows the
             // placeholder user when no profile remains.
             m_headerData.ActivePanel = PanelType.ProjectPanel;

@@ -19,7 +19,7 @@ namespace Autodesk.UserControls
                 case SMCommon.UserOnlineStatus.Offline:
                     imageSource = "../Resources/user_status_offline.png";
                     break;
-                case SMCommon.UserOnlineStatus.DND:
+                case SMCommon.UserOnlineStatus.Busy:
                     imageSource = "../Resources/user_status_busy.png";
                     break;
             }
