@@ -73,10 +73,11 @@ namespace Autodesk.SmartMonkey.Utility
             return int.TryParse(GetConfigureValue("LogExpiredDays"), out days) ? days : 30;
         }
 
+        /// <summary>Lower case, each with its dot, as Path.GetExtension gives them.</summary>
         public static string[] GetRestrictedFileExtensions()
         {
             string value = GetConfigureValue("RestrictedFileExtensions") ?? "exe,bat,cmd,com,msi,vbs,js,scr";
-            return value.Split(',').Select(e => e.Trim().TrimStart('.').ToLowerInvariant()).Where(e => e.Length > 0).ToArray();
+            return value.Split(',').Select(e => e.Trim().TrimStart('.').ToLowerInvariant()).Where(e => e.Length > 0).Select(e => "." + e).ToArray();
         }
 
         public static bool IsContainInvalidCharacters(string text)
