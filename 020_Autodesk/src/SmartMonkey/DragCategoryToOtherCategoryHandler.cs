@@ -113,7 +113,7 @@ namespace Autodesk.SmartMonkey
                 return null;
             }
 
-            ListBox targetListBox = sourceControl as ListBox;
+            ListBox targetListBox = targetControl as ListBox;
             if (targetListBox == null)
             {
                 return null;
