@@ -107,7 +107,7 @@ namespace Autodesk.UserControls
         {
             get
             {
-                if (m_onlineContacts == null)
+                if (m_offlineContacts == null)
                 {
                     return null;
                 }
@@ -1251,15 +1251,14 @@ namespace Autodesk.UserControls
         }
 
         /// <summary>
-        /// Available and Away count as online, and only Offline counts as offline. Any other status
-        /// appears in neither list.
+        /// Only Offline counts as offline; every other status (Available, Away, Busy, InAChat) counts
+        /// as online, so each contact is in one of the two lists.
         /// </summary>
         private bool OnlineMemberFilter(object item)
         {
             var contact = item as ContactDecorator;
             return contact != null &&
-                    (contact.User.OnlineStatus == global::SmartMonkey.Common.UserOnlineStatus.Available ||
-                    contact.User.OnlineStatus == global::SmartMonkey.Common.UserOnlineStatus.Away);
+                    contact.User.OnlineStatus != global::SmartMonkey.Common.UserOnlineStatus.Offline;
         }
 
         private bool OfflineMemberFilter(object item)

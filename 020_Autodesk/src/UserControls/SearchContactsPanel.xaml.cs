@@ -295,9 +295,9 @@ namespace Autodesk.UserControls
             {
                 // An unrelated user becomes Pending. Otherwise success also requires the category
                 // to exist in the cache.
-                if (foundUser.RelationWithMe == RelationWithMe.None)
+                if (foundUser.RelationWithMe == RelationWithMe.Stranger)
                 {
-                    foundUser.RelationWithMe = RelationWithMe.Pending;                    
+                    foundUser.RelationWithMe = RelationWithMe.WaitToBeFriend;                    
                 }
                 else
                 {
