@@ -167,7 +167,8 @@ namespace Autodesk.SmartMonkey
                 }
             }
 
-            if (targetCategory == null)
+            // A drop on the category the contact came from moves nothing (as the menus' move).
+            if (targetCategory == null || targetCategory == sourceCategory)
             {
                 return null;
             }

@@ -957,7 +957,7 @@ namespace Autodesk.UserControls
                 {
                     return;
                 }
-                FriendsList.SelectedItem = item;
+                FriendsList.SelectedItem = item.Content;
             }
         }
 
@@ -972,7 +972,7 @@ namespace Autodesk.UserControls
                 {
                     return;
                 }
-                OfflineFriendsList.SelectedItem = item;
+                OfflineFriendsList.SelectedItem = item.Content;
             }
         }
 
