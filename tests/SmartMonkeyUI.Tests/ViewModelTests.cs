@@ -102,7 +102,7 @@ namespace SmartMonkeyUI.Tests
             }
         }
 
-        /// <summary>Job 3: a project's chat is the project's conversation; its e-mail goes to every other member.</summary>
+        /// <summary>Job 3: a project's chat is the project's conversation; its e-mail goes to every other member the chat knows.</summary>
         [Fact]
         public void AProjectsChatIsTheProjectsConversationAndItsEmailGoesToEveryOtherMember()
         {
@@ -110,7 +110,8 @@ namespace SmartMonkeyUI.Tests
             User("Bob", UserOnlineStatus.Available);
             User("Carol", UserOnlineStatus.Offline);
             var project = new ProjectDataBindingDecorator(new ProjectDTO { CompositeId = "p-Tower", Name = "Tower" }, _me);
-            foreach (string id in new[] { "ann-adsk", "bob-adsk", "carol-adsk" })
+            // Dave is a hub member the chat server doesn't know yet.
+            foreach (string id in new[] { "ann-adsk", "bob-adsk", "carol-adsk", "dave-adsk" })
             {
                 project.Members.Add(new MembershipDecorator(id, project.ProjectId, _me));
             }

@@ -134,7 +134,7 @@ namespace Autodesk.SmartMonkey.ViewModels
                 string misc = string.Empty;
                 foreach (DBAPI.MembershipDecorator model in participants)
                 {
-                    if (model.User.UserId != DBAPI.UserService.GetCurrentUserId())
+                    if (model.User != null && model.User.UserId != DBAPI.UserService.GetCurrentUserId())
                         misc = misc + model.User.EmailAddress + ";";
                 }
 

@@ -1251,14 +1251,15 @@ namespace Autodesk.UserControls
         }
 
         /// <summary>
-        /// Only Offline counts as offline; every other status (Available, Away, Busy, InAChat) counts
-        /// as online, so each contact is in one of the two lists.
+        /// Available and Away count as online, and only Offline counts as offline. Any other status
+        /// appears in neither list.
         /// </summary>
         private bool OnlineMemberFilter(object item)
         {
             var contact = item as ContactDecorator;
             return contact != null &&
-                    contact.User.OnlineStatus != global::SmartMonkey.Common.UserOnlineStatus.Offline;
+                    (contact.User.OnlineStatus == global::SmartMonkey.Common.UserOnlineStatus.Available ||
+                    contact.User.OnlineStatus == global::SmartMonkey.Common.UserOnlineStatus.Away);
         }
 
         private bool OfflineMemberFilter(object item)
