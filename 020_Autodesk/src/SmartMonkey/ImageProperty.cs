@@ -30,9 +30,9 @@ namespace Autodesk.SmartMonkey
             obj.SetValue(FallbackSourceProperty, value);
         }
 
-        public static bool GetFallbackSource(DependencyObject obj)
+        public static System.Windows.Media.ImageSource GetFallbackSource(DependencyObject obj)
         {
-            return (bool)obj.GetValue(FallbackSourceProperty);
+            return (System.Windows.Media.ImageSource)obj.GetValue(FallbackSourceProperty);
         }
     }
 }

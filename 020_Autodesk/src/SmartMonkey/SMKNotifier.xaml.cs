@@ -35,7 +35,7 @@ namespace Autodesk.SmartMonkey
         {
             get
             {
-                return null;
+                return floatingNotificationPanel.DismissNotificationCommand;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Autodesk.SmartMonkey
         {
             get
             {
-                return null;
+                return floatingNotificationPanel.AcceptNotificationCommand;
             }
         }
         

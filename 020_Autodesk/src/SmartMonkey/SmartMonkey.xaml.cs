@@ -92,6 +92,7 @@ namespace Autodesk.SmartMonkey
             timerManager1.HandleActionItemsDel += HandleActionItems;
             TimerManager timerManager2 = TimerManager.GetInstance();
             timerManager2.ShowPopupNotificationsDel += ShowPopupNotification;
+            timerManager2.HandleWorkSharingItemsDel += (items) => OnWorkSharingNotificationsUpdated(items.Count > 0);
             FloatingNotificationPanel.ShowMainWindowDel += OnShowMainWindow;
             AddonEventManager.ApplicationClosing += OnApplicationClosing;
 

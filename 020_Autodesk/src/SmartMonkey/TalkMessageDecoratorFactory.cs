@@ -98,7 +98,7 @@ namespace Autodesk.SmartMonkey
 
                     // Only file echoes start as Sending. Text and image echoes keep their default
                     // status.
-                    decorator.SendOrSaveStatus = SendOrSaveStatus.Sending;
+                    decorator.SendOrSaveStatus = SendOrSaveStatus.SendingPending;
 
                     return decorator;
                 }

@@ -568,7 +568,7 @@ namespace Autodesk.SmartMonkey {
                 }
 
                 // Private chats are never restricted by project changes.
-                if (TalkTarget.ChatType == ChatType.Private) {
+                if (TalkTarget.ChatType == ChatType.OneOnOne) {
                     return;
                 }
 

@@ -59,18 +59,18 @@ namespace Autodesk.SmartMonkey
         /// <param name="destination"></param>
         public static void AnimateSavingFile(Action<string, string> action, string source, string destination, FileMessageDecorator fmDecorator)
         {
-            Action beginAction = () => fmDecorator.SendOrSaveStatus = SendOrSaveStatus.Saving;
+            Action beginAction = () => fmDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingPending;
             Action completeAction = () =>
             {
                 // Success is judged only by the destination file: it must exist and be non-empty.
                 // A zero-byte file counts as Failed even if the action did not throw.
                 if (File.Exists(destination) && new FileInfo(destination).Length != 0)
                 {
-                    fmDecorator.SendOrSaveStatus = SendOrSaveStatus.Success;
+                    fmDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingSuccess;
                 }
                 else
                 {
-                    fmDecorator.SendOrSaveStatus = SendOrSaveStatus.Failed;
+                    fmDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingFail;
                 }
             };
 
@@ -235,6 +235,7 @@ namespace Autodesk.SmartMonkey
             }
 
             viewModel.Notifications = new ListCollectionView(notfications);
+            viewModel.CurrentPosition = 0;
             if ((notfications != null) && (notfications.Count > 0))
             {
                 SMKNotifier.GetInstance().Show();

@@ -28,7 +28,7 @@ namespace Autodesk.UserControls
                 case ActivityComplementState.SaveMyselfStart:
                     // While a save is running, a TimeOut availability switches the text to the
                     // too-long message.
-                    return availablityStatus == AvailabilityStatus.TimeOut ? Resources.SyncTimeTooLong : Resources.SyncingNow;
+                    return availablityStatus == AvailabilityStatus.Doubtful ? Resources.SyncTimeTooLong : Resources.SyncingNow;
 
                 case ActivityComplementState.SaveMyselfFailed:
                     return Resources.SaveFailed;

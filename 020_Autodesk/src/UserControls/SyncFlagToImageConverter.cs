@@ -23,11 +23,11 @@ namespace Autodesk.UserControls
             // A non-null value must be an ActivityComplementState, or the cast throws.
             ActivityComplementState syncFlag = (ActivityComplementState)value;
 
-            if (syncFlag == ActivityComplementState.Fail)
+            if (syncFlag == ActivityComplementState.Failed)
                 return new BitmapImage(new Uri("../Resources/sync_fail.png", UriKind.Relative));
-            else if (syncFlag == ActivityComplementState.Complete)
+            else if (syncFlag == ActivityComplementState.Completed)
                 return new BitmapImage(new Uri("../Resources/sync_complete.png", UriKind.Relative));
-            else if (syncFlag == ActivityComplementState.Cancel)
+            else if (syncFlag == ActivityComplementState.Canceled)
                 return new BitmapImage(new Uri("../Resources/sync_cancle.png", UriKind.Relative));
 
 

@@ -21,7 +21,7 @@ namespace Autodesk.UserControls
             AvailabilityStatus status = (AvailabilityStatus)values[1];
             
             // RGB 66,66,66 is #424242, which is darker than the shared #666666 (102 per channel).
-            if (syncFlag == ActivityComplementState.Cancel)
+            if (syncFlag == ActivityComplementState.Canceled)
                 return new SolidColorBrush(Color.FromRgb((byte)66, (byte)66, (byte)66));
             
             return s_darkGrey;

@@ -261,7 +261,7 @@ namespace Autodesk.UserControls
         {
             try
             {
-                if (arg.ShouldActivateTalkPage && arg.Conversation == m_target)
+                if (arg.ShouldActivateTalkPage && Equals(arg.Conversation, m_target))
                 {
                     FocusForInput();
                 }
@@ -313,9 +313,9 @@ namespace Autodesk.UserControls
             // stays on for the next tick.
             if (MessagingBroker.IsPushNotificationEnabled())
             {
-                if (MessagingBroker.IsFlagOn(MessageType.NewMessage))
+                if (MessagingBroker.IsFlagOn(MessageType.CHAT))
                 {
-                    MessagingBroker.TurnOffFlag(MessageType.NewMessage);
+                    MessagingBroker.TurnOffFlag(MessageType.CHAT);
                 }
                 else
                 {
@@ -361,7 +361,7 @@ namespace Autodesk.UserControls
             List<int> uIds = new List<int>();
             List<TalkMessageDecoratorBase> latestMessages = new List<TalkMessageDecoratorBase>();
             string toUserId = string.Empty;
-            Talker.GetLatestMessage(uIds, latestMessages, out toUserId);
+            Talker.GetLatestMessage(uIds, latestMessages, ref toUserId);
 
             this.Dispatcher.Invoke((Action)delegate ()
             {
@@ -558,12 +558,13 @@ namespace Autodesk.UserControls
         private string ShowLatestMessages(string sentMessage, string sentFile, string localMessageId)
         {
             TalkMessageDecoratorBase tmpMsg = UIUtility.CreateTempTalkMessage(sentMessage, sentFile, Talker.TalkTarget.ChatType);
-            // A resend passes the message's existing local id, while a new send gets a fresh GUID.
-            // The same id is then handed to SendMessage.
-            tmpMsg.LocalMessageId = localMessageId ?? GUIDUtility.CreateGUIDStr();
 
             if (tmpMsg != null)
             {
+                // A resend passes the message's existing local id, while a new send gets a fresh GUID.
+                // The same id is then handed to SendMessage.
+                tmpMsg.LocalMessageId = localMessageId ?? GUIDUtility.CreateGUIDStr();
+
                 // add to messages(this add will trigger a talk message display)
                 string fromUserId = Talker.TalkTarget.Id;
                 bool isAdded = Talker.TalkTarget.AddTalkMessage(UserService.GetCurrentUserId(), fromUserId, tmpMsg);
@@ -573,7 +574,7 @@ namespace Autodesk.UserControls
                 }
             }
 
-            return tmpMsg.LocalMessageId;
+            return tmpMsg == null ? localMessageId : tmpMsg.LocalMessageId;
         }
 
         #region events
@@ -704,7 +705,7 @@ namespace Autodesk.UserControls
             }
 
             string reason = string.Empty;
-            if (!UIUtility.IsFileValidForSending(filePath, out reason))
+            if (!UIUtility.IsFileValidForSending(filePath, ref reason))
             {
                 SmartMonkeyMessageBox.ShowErrorMessage(reason, this);
                 return;
@@ -893,7 +894,7 @@ namespace Autodesk.UserControls
         private void OnSelectionChanged(object sender, EventArgs e)
         {
             RichTextBox edt = sender as RichTextBox;
-            if (edt == null)
+            if (edt == null || Talker == null)
                 return;
 
             bool isEmpty = edt.Selection.IsEmpty;
@@ -1178,12 +1179,12 @@ namespace Autodesk.UserControls
                     return;
                 }
 
-                // Faulted is what AsyncDownloadImage sets when RedownloadFile fails, so such an
+                // DownloadError is what AsyncDownloadImage sets when RedownloadFile fails, so such an
                 // image is downloaded again. Any other status resends the local image under its
                 // existing local id.
-                if (imageMsg.SendOrSaveStatus == SendOrSaveStatus.Faulted)
+                if (imageMsg.SendOrSaveStatus == SendOrSaveStatus.DownloadError)
                 {
-                    imageMsg.SendOrSaveStatus = SendOrSaveStatus.ReSaving;
+                    imageMsg.SendOrSaveStatus = SendOrSaveStatus.SavingPending;
                     AsyncDownloadImage(imageMsg);
                 }
                 else
@@ -1203,7 +1204,7 @@ namespace Autodesk.UserControls
             Task.Factory.StartNew(() =>
             {
                 var re = RestfulAPI.RedownloadFile(imageMessage.ImagePath);
-                var re_status = re ? SendOrSaveStatus.Sucess : SendOrSaveStatus.Faulted;
+                var re_status = re ? SendOrSaveStatus.SavingSuccess : SendOrSaveStatus.DownloadError;
 
                 imageMessage.NotifyFinishLoading(re_status);
             });
@@ -1439,7 +1440,8 @@ namespace Autodesk.UserControls
         {
             TalkListScrollViewer.ScrollToBottom();
             // Clearing HasUnreadMessage hides newMsgBtn through its binding.
-            Talker.HasUnreadMessage = false;
+            if (Talker != null)
+                Talker.HasUnreadMessage = false;
         }
     }
 }

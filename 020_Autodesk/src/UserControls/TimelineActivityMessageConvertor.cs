@@ -21,19 +21,19 @@ namespace Autodesk.UserControls
             switch (verb)
             {
                 // The messages are English literals, not taken from Resources.
-                case ActivityVerb.follow:
+                case ActivityVerb.Follow:
                     result = "Connected with";
                     break;
-                case ActivityVerb.jion:
+                case ActivityVerb.Jion:
                     result = "Joined project";
                     break;
-                case ActivityVerb.quit:
+                case ActivityVerb.Quit:
                     result = "Quited project";
                     break;
                 // These verbs show no text on purpose.
-                case ActivityVerb.unfollow:
-                case ActivityVerb.create:
-                case ActivityVerb.update:
+                case ActivityVerb.Unfollow:
+                case ActivityVerb.Create:
+                case ActivityVerb.Update:
                     break;
                 // A verb added to the enum needs its own case here, or the binding throws.
                 default:

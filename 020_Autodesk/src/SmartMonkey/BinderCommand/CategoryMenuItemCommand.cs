@@ -134,7 +134,7 @@ namespace Autodesk.SmartMonkey.BinderCommand
             {
                 return true;
             }
-            UserControls.SmartMonkeyMessageBox.ShowErrorMessage(msg, WPFUtility.MainWindow);
+            Autodesk.UserControls.SmartMonkeyMessageBox.ShowErrorMessage(msg, WPFUtility.MainWindow);
             return false;
         }
 

@@ -24,25 +24,25 @@ namespace Autodesk.SmartMonkey.BinderValueConverter
             var postResultString = string.Empty;
             switch (sendOrSaveStatus)
             {
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendSuccess:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendingSuccess:
                     // Names the sender, or uses the localized "you" text when the sender is the
                     // current user.
                     postResultString = (string.Format(Resources.Resources.SendStatusSuccessFormat, senderId.Equals(selfId) ? Resources.Resources.StringYou: nameString));
                     break;
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendFailed:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendingError:
                     postResultString = Resources.Resources.SendFailure;
                     break;
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendWaiting:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SendingPending:
                     postResultString = Resources.Resources.SendStatusWait;
                     break;
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SaveSuccess:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SavingSuccess:
                     // Save success always uses "you", whoever the sender is.
                     postResultString = (string.Format(Resources.Resources.SaveStatusSuccessFormat, Resources.Resources.StringYou));
                     break;
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SaveFailed:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SavingFail:
                     postResultString = Resources.Resources.SaveFailure;
                     break;
-                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SaveWaiting:
+                case Autodesk.SmartMonkey.DBAPI.SendOrSaveStatus.SavingPending:
                     postResultString = Resources.Resources.SaveStatusWait;
                     break;
             }

@@ -19,7 +19,7 @@ namespace Autodesk.SmartMonkey.Utilities
         protected override void OnAttached()
         {
             base.OnAttached();
-            DataObject.AddPastingHandler(AssociatedObject, this.OnPaste);
+            DataObject.AddPastingHandler(AssociatedObject, OnPaste);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Autodesk.SmartMonkey.Utilities
         protected override void OnDetaching()
         {
             base.OnDetaching();
-            DataObject.RemovePastingHandler(AssociatedObject, this.OnPaste);
+            DataObject.RemovePastingHandler(AssociatedObject, OnPaste);
         }
 
         /// <summary>
