@@ -182,7 +182,7 @@ namespace Autodesk.SmartMonkey
                 }
 
                 //image not uploaded yet, show "uploading" for the file
-                imgDecorator.SendOrSaveStatus = SendOrSaveStatus.Uploading;
+                imgDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingPending;
                 return imgDecorator;
             }
 
