@@ -98,7 +98,7 @@ namespace Autodesk.SmartMonkey
 
                     // Only file echoes start as Sending. Text and image echoes keep their default
                     // status.
-                    decorator.SendOrSaveStatus = SendOrSaveStatus.Sending;
+                    decorator.SendOrSaveStatus = SendOrSaveStatus.SendingPending;
 
                     return decorator;
                 }
@@ -182,7 +182,7 @@ namespace Autodesk.SmartMonkey
                 }
 
                 //image not uploaded yet, show "uploading" for the file
-                imgDecorator.SendOrSaveStatus = SendOrSaveStatus.Uploading;
+                imgDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingPending;
                 return imgDecorator;
             }
 
