@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
+using Autodesk.SmartMonkey;
 using Autodesk.SmartMonkey.Contract.DataContracts;
 using Autodesk.SmartMonkey.DB;
 using Autodesk.SmartMonkey.DBAPI;
@@ -57,6 +59,7 @@ namespace SmartMonkeyUI.Tests
         {
             RestfulAPI.Credential = _server.Credentials[name];
             UserService.GetInstance().UserCredential = _server.Credentials[name];
+            UserService.GetInstance().UpdateUserProfile();
         }
 
         /// <summary>A user in Ann's cache, as the caches hold the users they know.</summary>
@@ -157,6 +160,70 @@ namespace SmartMonkeyUI.Tests
             Assert.Equal(_server.Id("Bob"), record.TargetId);
             Assert.Contains(record, MonkeyDataCacheManager.GetChatHistoryCache(_me).GetChatHistory());
             Assert.Equal(toBob, Chats(() => recent.ChatCommand.Execute(record)).Single());
+        }
+
+        /// <summary>Job 7: a text sent from the talk page shows at once, pending; the chat server's reply marks it sent; the other user's talk page receives it.</summary>
+        [Fact]
+        public void ATextSentFromTheTalkPageIsPendingThenSentAndTheOtherUserReceivesIt()
+        {
+            TalkPageViewModel toBob = TalkPageViewModelCache.GetTalkTarget(ConversationFactory.CreateConversation(User("Bob", UserOnlineStatus.Available)));
+            TalkMessageDecoratorBase shown = UIUtility.CreateTempTalkMessage("hello Bob", null, toBob.TalkTarget.ChatType);
+            shown.LocalMessageId = "local-1";
+            Assert.True(toBob.TalkTarget.AddTalkMessage(_me, toBob.TalkTarget.Id, shown));
+            Assert.Contains(shown, toBob.TalkTarget.Messages);
+
+            SendMessageResult sent = toBob.SendMessage("hello Bob", null, shown.LocalMessageId);
+            Assert.True(MonkeyDataCacheManager.UpdateTalkMessage(_me, sent));
+
+            Assert.Equal(SendOrSaveStatus.SendingSuccess, shown.SendOrSaveStatus);
+            Assert.Equal(sent.ServerMessageId, shown.MessageId);
+            string bob = _server.Id("Bob");
+            SignInAs("Bob");
+            var fromAnn = new TalkPageViewModel { TalkTarget = ConversationFactory.CreateConversation(new UserDataBindingDecorator(RestfulAPI.GetUserById(_me), bob)) };
+            var received = new List<TalkMessageDecoratorBase>();
+            string from = null;
+            Assert.True(fromAnn.GetLatestMessage(new List<int>(), received, ref from));
+            Assert.Equal("hello Bob", Assert.IsType<TextMessageDecorator>(received.Single()).Message);
+            Assert.Equal(_me, from);
+        }
+
+        /// <summary>Job 7's file checks: a restricted type (App.config: exe, .BAT), an empty file and one over 20 MB are refused with their reason.</summary>
+        [Fact]
+        public void AFileIsRefusedForItsTypeItsEmptinessOrItsSize()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "smk-files-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string File(string name, long length)
+                {
+                    string path = Path.Combine(folder, name);
+                    using (var stream = System.IO.File.Create(path))
+                    {
+                        stream.SetLength(length);
+                    }
+                    return path;
+                }
+                string reason = null;
+                foreach (var (path, expected) in new[]
+                {
+                    (File("setup.exe", 1), Autodesk.SmartMonkey.Resources.Resources.InvalidFileExtensionForSending),
+                    (File("run.bat", 1), Autodesk.SmartMonkey.Resources.Resources.InvalidFileExtensionForSending),
+                    (File("empty.txt", 0), Autodesk.SmartMonkey.Resources.Resources.FailedToSendZeroFile),
+                    (File("scan.pdf", 20971521), string.Format(Autodesk.SmartMonkey.Resources.Resources.FailedToSendLargeFile, 20)),
+                })
+                {
+                    Assert.False(UIUtility.IsFileValidForSending(path, ref reason), path);
+                    Assert.Equal(expected, reason);
+                }
+                reason = "unchanged";
+                Assert.True(UIUtility.IsFileValidForSending(File("plan.pdf", 20971520), ref reason));
+                Assert.Equal("unchanged", reason);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -173,7 +173,7 @@ namespace Autodesk.SmartMonkey
                 FileInfo cacheFileInfo = new FileInfo(cacheFilePath);
                 try {
                     // A zero-length cached file counts as not yet downloaded. The entry then falls
-                    // through to Uploading.
+                    // through to SavingPending.
                     if (cacheFileInfo.Exists && cacheFileInfo.Length > 0) {
                         return imgDecorator;
                     }
@@ -181,7 +181,7 @@ namespace Autodesk.SmartMonkey
                     LogUtilities.LogWarn(typeof(TalkMessageDecoratorFactory), ex.ToString(), ex);
                 }
 
-                //image not uploaded yet, show "uploading" for the file
+                //image not downloaded yet: pending, so the talk page downloads it
                 imgDecorator.SendOrSaveStatus = SendOrSaveStatus.SavingPending;
                 return imgDecorator;
             }
