@@ -16,10 +16,12 @@ namespace Autodesk.UserControls
     {
         public MultiTalkPage()
         {
-            InitializeComponent();
-
+            // Subscribed before the talk page is made, so a chat event opens its conversation before the talk page
+            // looks whether that is the one it shows.
             ChatEvent.Instance.Subscribe(OnChatEvent);
             DeleteTalkEvent.Instance.Subscribe(OnDeleteTalk);
+
+            InitializeComponent();
         }
 
         private bool IsShowing(IConversation conversation)
