@@ -1,5 +1,5 @@
 // The host's part for an add-in, with the CAD host's API stand-in: reads the add-in's manifest, loads
-// its assembly and starts its application, opens a document, raises a host command's CanExecute and
+// its assembly and starts its application, tells it the host has started, opens a document, raises a host command's CanExecute and
 // Executed, runs one of its external commands, and shuts its application down.
 using System;
 using System.Collections.Generic;
@@ -29,6 +29,7 @@ namespace AddInHost
             var startup = new UIControlledApplication(app);
             ModelServices.Start();
             Gateway.Start();
+            SmartMonkey.Start();
             var started = new List<IExternalApplication>();
 
             foreach (XElement addIn in addIns.Where(a => (string)a.Attribute("Type") == "Application"))
@@ -38,6 +39,7 @@ namespace AddInHost
                 Console.WriteLine("OnStartup " + (string)addIn.Element("FullClassName") + ": " + result);
                 if (result == Result.Succeeded) started.Add(application);
             }
+            app.RaiseApplicationInitialized();
 
             Document doc = uiApp.OpenAndActivateDocument(args[1]).Document;
             Console.WriteLine("Opened " + doc.Title + ": " + Names(doc, typeof(View)) + "; view sheet sets: " + Names(doc, typeof(ViewSheetSet)));
@@ -70,6 +72,7 @@ namespace AddInHost
                 }
             }
 
+            SmartMonkey.Settle();
             foreach (IExternalApplication application in started)
             {
                 Console.WriteLine("OnShutdown " + application.GetType().FullName + ": " + application.OnShutdown(startup));

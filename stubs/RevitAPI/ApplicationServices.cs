@@ -1,8 +1,10 @@
-// Stand-in for the CAD host's API: the application, its journal, and the state its UI objects share.
+// Stand-in for the CAD host's API: the application, its journal, its start and synchronisation events, and the
+// state its UI objects share.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 
@@ -16,6 +18,22 @@ namespace Autodesk.Revit.ApplicationServices
         {
             Console.WriteLine("Journal: " + (timeStamp ? DateTime.Now.ToString("HH:mm:ss ") : "") + comment);
         }
+
+        /// <summary>Raised once the application has started, after the add-ins' OnStartup; the sender is the application.</summary>
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
+
+        public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral;
+
+        /// <summary>Host side: the application has started.</summary>
+        public void RaiseApplicationInitialized()
+        {
+            ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
+        }
+
+        internal void RaiseDocumentSynchronizedWithCentral(Document document, string comments)
+        {
+            DocumentSynchronizedWithCentral?.Invoke(this, new DocumentSynchronizedWithCentralEventArgs(document, comments));
+        }
     }
 
     /// <summary>The running application: its journal, documents, command bindings and panes.</summary>
@@ -24,6 +42,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly Dictionary<string, AddInCommandBinding> Bindings = new Dictionary<string, AddInCommandBinding>();
         internal readonly Dictionary<Guid, DockablePane> Panes = new Dictionary<Guid, DockablePane>();
         internal Document ActiveDocument;
+        internal EventHandler<ViewActivatedEventArgs> ViewActivated;
 
         /// <summary>Host side: the vendor id of the add-in the host is calling (from its manifest).</summary>
         public string ActiveAddInVendorId { get; set; }
@@ -31,7 +50,7 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>
         /// Opens a document from a text file, one element a line: "ViewType|name" for a view (the first
         /// is the active view; a sheet is a DrawingSheet), "ViewSheetSet|name|view;view" for a view sheet
-        /// set, "Central|path" for the central model ("cloud://..." is a cloud path). A ".rfa" file opens
+        /// set, "Central|path[|project guid;model guid]" for the central model ("cloud://..." is a cloud path). A ".rfa" file opens
         /// as a family document.
         /// </summary>
         public Document OpenDocumentFile(string filePath)

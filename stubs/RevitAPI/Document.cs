@@ -34,6 +34,12 @@ namespace Autodesk.Revit.DB
 
         public ModelPath GetWorksharingCentralModelPath() { return mCentralPath; }
 
+        /// <summary>Host side: the user synchronises the document with its central model, with a comment.</summary>
+        public void SynchronizeWithCentral(string comments)
+        {
+            Application.RaiseDocumentSynchronizedWithCentral(this, comments);
+        }
+
         internal ElementId NextId() { return new ElementId(mNextId++); }
 
         internal T Add<T>(T element) where T : Element
@@ -80,7 +86,8 @@ namespace Autodesk.Revit.DB
             }
             else if (kind == "Central")
             {
-                mCentralPath = new ModelPath(name);
+                string[] ids = (views + ";").Split(';');
+                mCentralPath = new ModelPath(name, ids[0].Length > 0 ? new Guid(ids[0]) : Guid.Empty, ids[1].Length > 0 ? new Guid(ids[1]) : Guid.Empty);
             }
             else
             {
@@ -232,9 +239,22 @@ namespace Autodesk.Revit.DB
     {
         private readonly string mPath;
 
-        internal ModelPath(string path) { mPath = path; }
+        private readonly Guid mProjectGuid;
+        private readonly Guid mModelGuid;
+
+        internal ModelPath(string path, Guid projectGuid, Guid modelGuid)
+        {
+            mPath = path;
+            mProjectGuid = projectGuid;
+            mModelGuid = modelGuid;
+        }
 
         public bool CloudPath { get { return mPath.StartsWith("cloud://", StringComparison.OrdinalIgnoreCase); } }
+
+        /// <summary>A cloud model's project and model ids (empty when the document file gives none).</summary>
+        public Guid GetProjectGUID() { return mProjectGuid; }
+
+        public Guid GetModelGUID() { return mModelGuid; }
 
         public override string ToString() { return mPath; }
     }

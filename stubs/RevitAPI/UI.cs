@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's API: its UI side. Add-ins and their commands, command bindings whose
 // events the host raises, task dialogs (printed; they return what a dialog-box-showing handler or the
-// host gives), dockable panes and contextual help (printed).
+// host gives), dockable panes, the view activated event and contextual help (printed).
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.ApplicationServices;
@@ -56,6 +56,13 @@ namespace Autodesk.Revit.UI
             return binding;
         }
 
+        /// <summary>Raised when a view becomes active, also the first view of a document opened.</summary>
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated
+        {
+            add { mApplication.ViewActivated += value; }
+            remove { mApplication.ViewActivated -= value; }
+        }
+
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             var data = new DockablePaneProviderData();
@@ -98,6 +105,7 @@ namespace Autodesk.Revit.UI
         public UIDocument OpenAndActivateDocument(string fileName)
         {
             Application.ActiveDocument = Application.OpenDocumentFile(fileName);
+            Application.ViewActivated?.Invoke(this, new ViewActivatedEventArgs(Application.ActiveDocument));
             return ActiveUIDocument;
         }
 
@@ -300,6 +308,14 @@ namespace Autodesk.Revit.UI.Events
         public bool CanExecute { get; set; }
     }
 
+    public class ViewActivatedEventArgs : EventArgs
+    {
+        internal ViewActivatedEventArgs(Document document) { Document = document; }
+
+        /// <summary>The document of the view activated.</summary>
+        public Document Document { get; }
+    }
+
     public class DialogBoxShowingEventArgs : EventArgs
     {
         internal DialogBoxShowingEventArgs(string dialogId) { DialogId = dialogId; }
@@ -325,8 +341,19 @@ namespace Autodesk.Revit.UI.Selection
 
 namespace Autodesk.Revit.DB.Events
 {
-    /// <summary>What a collaboration action (sync with central) did, as the host reports it to 017.</summary>
-    public enum CollaborationActionType { }
+    public class ApplicationInitializedEventArgs : EventArgs { }
 
-    public enum CollaborationFollowupActionType { }
+    public class DocumentSynchronizedWithCentralEventArgs : EventArgs
+    {
+        internal DocumentSynchronizedWithCentralEventArgs(Document document, string comments)
+        {
+            Document = document;
+            Comments = comments;
+        }
+
+        public Document Document { get; }
+
+        /// <summary>The comment the user gave the synchronisation.</summary>
+        public string Comments { get; }
+    }
 }

@@ -84,7 +84,7 @@ namespace SmartMonkey.Services.Tests
         }
     }
 
-    public class ServicesTests : IClassFixture<Servers>
+    public partial class ServicesTests : IClassFixture<Servers>
     {
         private readonly Servers _servers;
         private readonly ISignInManager _signIn = ServiceFactory.CreateSignInManager();

@@ -8,7 +8,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI.Events;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
-using GalteTra.Common;
+using SmartMonkey.Common;
 
 namespace Autodesk.Revit.GalteTraPlugin
 {
