@@ -2,7 +2,6 @@
 // .config's A360HubRegistry points, holding only the host user's personal hub, signs the host's cloud session in
 // (the user of the .config's SignInUser.* settings), and prints each change of the panel's sign-in status.
 using System;
-using System.ComponentModel;
 using System.Configuration;
 using System.Threading;
 using Autodesk.Dorvanex.A360Client.DTO;
@@ -21,20 +20,9 @@ namespace AddInHost
             hubs.AddHub("Personal", HubEdition.Personal, ConfigurationManager.AppSettings["SignInUser.Id"]);
             ManageWebServiceUI.GetInstance().Login();
 
-            ISignInManager signIn = ServiceFactory.CreateSignInManager();
-            bool changed = false;
-            signIn.PropertyChanged += (sender, e) =>
-            {
-                changed = true;
-                Console.WriteLine("Chat panel sign-in: " + signIn.SignInStatus);
-            };
-            s_signIn = signIn;
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
-            {
-                // The sign-out's status is set on the panel's queue after OnShutdown returns.
-                if (changed) SpinWait.SpinUntil(() => signIn.SignInStatus == SMKSignInStatus.SignedOut, 2000);
-                hubs.Dispose();
-            };
+            s_signIn = ServiceFactory.CreateSignInManager();
+            s_signIn.PropertyChanged += (sender, e) => Console.WriteLine("Chat panel sign-in: " + s_signIn.SignInStatus);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => hubs.Dispose();
         }
 
         private static ISignInManager s_signIn;
