@@ -8,6 +8,7 @@ namespace Autodesk.SmartMonkey.ScreenCapture
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Windows.Shapes;
+    using System.Windows.Threading;
 
     public class OnScreenCaputredEventArgs : EventArgs
     {
@@ -63,10 +64,16 @@ namespace Autodesk.SmartMonkey.ScreenCapture
                 if (rect.Width < 1 && rect.Height < 1 && lastSize.HasValue && !lastSize.Value.IsEmpty)
                     rect = new Rect(start, lastSize.Value);
                 rect = Clamp(rect, warningPixel);
+                // Both corners in device pixels, so a scaled screen gives the whole selection.
                 Point screenTopLeft = window.PointToScreen(rect.TopLeft);
+                Point screenBottomRight = window.PointToScreen(rect.BottomRight);
                 window.Close();
                 if (rect.Width >= 1 && rect.Height >= 1)
-                    OnScreenCaputred?.Invoke(this, new OnScreenCaputredEventArgs { Image = Copy(screenTopLeft, rect.Size) });
+                {
+                    // Copied once the closed overlay is no longer drawn on the screen.
+                    window.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
+                        OnScreenCaputred?.Invoke(this, new OnScreenCaputredEventArgs { Image = Copy(screenTopLeft, (Size)(screenBottomRight - screenTopLeft)) })));
+                }
             };
             window.MouseRightButtonUp += (sender, e) => window.Close();
             window.KeyDown += (sender, e) => { if (e.Key == Key.Escape) window.Close(); };

@@ -1,6 +1,7 @@
 // The chat panel's (017) part of the example: starts the hub service's replacement (stubs/HubService) where the
-// .config's A360HubRegistry points, holding only the host user's personal hub, signs the host's cloud session in
-// (the user of the .config's SignInUser.* settings), and prints each change of the panel's sign-in status.
+// .config's A360HubRegistry points, holding only the host user's personal hub and the user's session token,
+// signs the host's cloud session in (the user of the .config's SignInUser.* settings), and prints each change of
+// the panel's sign-in status.
 using System;
 using System.Configuration;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace AddInHost
             var hubs = new HubService.HubServer(new Uri(ConfigurationManager.AppSettings["A360HubRegistry"]).Port);
             hubs.Consumers[ConfigurationManager.AppSettings["SignInConsumerKey"]] = ConfigurationManager.AppSettings["SignInConsumerSecret"];
             hubs.AddHub("Personal", HubEdition.Personal, ConfigurationManager.AppSettings["SignInUser.Id"]);
+            hubs.AddUser(new User { AccountId = ConfigurationManager.AppSettings["SignInUser.Id"] }, ConfigurationManager.AppSettings["SignInToken"], ConfigurationManager.AppSettings["SignInTokenSecret"]);
             ManageWebServiceUI.GetInstance().Login();
 
             s_signIn = ServiceFactory.CreateSignInManager();

@@ -1,15 +1,16 @@
 // Stand-in for the host's cloud sign-in UI (the session, its login and logout, the signed-in user's
 // details and the observers told when they change), which is not rebuilt. Its login asks nothing: it
 // signs in the user its appSettings name ("SignInUser.{field}": Id, UserName, Email, FirstName,
-// LastName, ...) and signs requests two-legged (OAuth 1.0a) with the consumer "SignInConsumerKey" and
-// "SignInConsumerSecret".
+// LastName, ...) and signs requests for that user (OAuth 1.0a, three-legged) with the consumer
+// "SignInConsumerKey" and "SignInConsumerSecret" and the session's token "SignInToken" and "SignInTokenSecret"
+// (none given: two-legged, for the consumer alone).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.Net.Http;
 using System.Xml.Linq;
-using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.Http;
+using Autodesk.Dorvanex.Net;
 
 namespace Autodesk.SmartMonkey.SingleSignOn
 {
@@ -75,12 +76,13 @@ namespace Autodesk.SmartMonkey.SingleSignOn
             return user == null ? null : user.ToString();
         }
 
-        /// <summary>The OAuth parameters that sign the request for the session's consumer (null when signed out).</summary>
+        /// <summary>The OAuth parameters that sign the request for the session's consumer and token (null when signed out).</summary>
         public string GetSignedUrl(Uri url, string method)
         {
             if (!IsLoggedIn()) return null;
-            var credentials = new FixedCredentials(ConfigurationManager.AppSettings["SignInConsumerKey"], ConfigurationManager.AppSettings["SignInConsumerSecret"]);
-            return HttpClientHelper.Get2LeggedOAuthAuthenticationHeader(url, method, credentials);
+            var settings = ConfigurationManager.AppSettings;
+            var manager = new OAuthManager(settings["SignInConsumerKey"], settings["SignInConsumerSecret"], settings["SignInToken"], settings["SignInTokenSecret"]);
+            return manager.GenerateAuthorizationHeader(new HttpMethod(method), url).Parameter;
         }
     }
 }

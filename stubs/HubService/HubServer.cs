@@ -3,7 +3,8 @@
 // in it and serves the routes the hub-service client (002) calls, in the JSON envelope of 002's Utilities.
 // The registry (login) answers on the port it is given; each hub answers on a port of its own, since the
 // client keeps only the scheme, host and port of a hub's address. Every request must carry a valid
-// two-legged OAuth 1.0a signature of a consumer it knows.
+// two-legged OAuth 1.0a signature of a consumer it knows, or a three-legged one that adds the access token
+// of a stored user: the registry then lists only that user's hubs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +49,7 @@ namespace HubService
         private readonly Dictionary<int, HubState> _hubs = new Dictionary<int, HubState>();
         private readonly Dictionary<string, List<Membership>> _members = new Dictionary<string, List<Membership>>();
         private readonly Dictionary<string, string> _tokens = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> _tokenSecrets = new Dictionary<string, string>();
         private readonly Dictionary<string, StoredFile> _uploads = new Dictionary<string, StoredFile>();
 
         public HubServer(int port = 0)
@@ -84,13 +86,17 @@ namespace HubService
             return project;
         }
 
-        /// <summary>Stores a user, and the access token that stands for the user ("@me").</summary>
-        public void AddUser(User user, string accessToken = null)
+        /// <summary>Stores a user, and the access token that stands for the user ("@me") with its secret.</summary>
+        public void AddUser(User user, string accessToken = null, string tokenSecret = null)
         {
             lock (_hubs)
             {
                 Users[user.AccountId] = user;
-                if (accessToken != null) _tokens[accessToken] = user.AccountId;
+                if (accessToken != null)
+                {
+                    _tokens[accessToken] = user.AccountId;
+                    _tokenSecrets[accessToken] = tokenSecret;
+                }
             }
         }
 
@@ -137,9 +143,10 @@ namespace HubService
         private void Answer(HttpListenerContext context)
         {
             JToken reply;
+            string account;
             try
             {
-                lock (_hubs) reply = Authorized(context.Request) ? Route(context.Request) : Error(ErrorId.OAUTH_FAILED, "The request's signature is not valid.");
+                lock (_hubs) reply = Authorized(context.Request, out account) ? Route(context.Request, account) : Error(ErrorId.OAUTH_FAILED, "The request's signature is not valid.");
             }
             catch (Exception e)
             {
@@ -153,9 +160,13 @@ namespace HubService
             context.Response.Close();
         }
 
-        /// <summary>Checks the HMAC-SHA1 signature of the Authorization header with the consumer's secret.</summary>
-        private bool Authorized(HttpListenerRequest request)
+        /// <summary>
+        /// Checks the HMAC-SHA1 signature of the Authorization header with the consumer's secret and, when it
+        /// carries an access token, the token's secret; the account is then the token's user.
+        /// </summary>
+        private bool Authorized(HttpListenerRequest request, out string account)
         {
+            account = null;
             var header = request.Headers["Authorization"] ?? string.Empty;
             if (!header.StartsWith("OAuth ")) return false;
             var oauth = header.Substring(6).Split(',').Select(x => x.Split(new[] { '=' }, 2)).Where(x => x.Length == 2)
@@ -164,12 +175,15 @@ namespace HubService
             if (!oauth.TryGetValue("oauth_consumer_key", out key) || !Consumers.TryGetValue(key, out secret)
                 || !oauth.TryGetValue("oauth_signature", out signature) || !oauth.TryGetValue("oauth_nonce", out nonce)
                 || !oauth.TryGetValue("oauth_timestamp", out timestamp)) return false;
+            string token;
+            if (oauth.TryGetValue("oauth_token", out token) && !_tokens.TryGetValue(token, out account)) return false;
             var context = new OAuth10aContext { ConsumerKey = key, ConsumerSecret = secret, Method = new HttpMethod(request.HttpMethod),
-                RequestUri = request.Url, Nonce = nonce, TimeStamp = timestamp };
+                RequestUri = request.Url, Nonce = nonce, TimeStamp = timestamp, Token = token, TokenSecret = token == null ? null : _tokenSecrets[token] };
             return new OAuth10aSignature().GenerateSignature(context, out normalizedUri, out normalizedParameters) == signature;
         }
 
-        private JToken Route(HttpListenerRequest request)
+        /// <param name="account">the user the request is signed for; null when signed for the consumer alone</param>
+        private JToken Route(HttpListenerRequest request, string account)
         {
             var path = request.Url.AbsolutePath.Trim('/');
             var query = request.QueryString;
@@ -179,7 +193,8 @@ namespace HubService
             switch (request.HttpMethod + " " + path)
             {
                 case "GET login/api/hubs":
-                    return Objects(_hubs.Values.Select(x => x.Hub));
+                    return Objects(_hubs.Values.Where(x => account == null || x.Hub.OwnerId == account
+                        || x.Projects.Any(p => Members(p.Id).Any(m => m.AccountId == account))).Select(x => x.Hub));
                 case "GET login/api/sites":
                     return hub == null ? NoHub() : Objects(hub.Extension ? new[] { hub.Hub } : new Hub[0]);
                 case "POST login/api/sites":
@@ -216,9 +231,9 @@ namespace HubService
 
             if (request.HttpMethod == "GET" && (match = Regex.Match(path, "^login/api/accounts/([^/]+)/sites$")).Success)
             {
-                var account = match.Groups[1].Value;
-                if (account == "@me") _tokens.TryGetValue(request.Headers["x-user-access-token"] ?? string.Empty, out account);
-                return Objects(_hubs.Values.Select(x => x.Hub).Where(x => x.OwnerId == account));
+                var owner = match.Groups[1].Value;
+                if (owner == "@me") _tokens.TryGetValue(request.Headers["x-user-access-token"] ?? string.Empty, out owner);
+                return Objects(_hubs.Values.Select(x => x.Hub).Where(x => x.OwnerId == owner));
             }
             if (request.HttpMethod == "GET" && (match = Regex.Match(path, "^communities/api/projects/([^/]+)/members$")).Success)
             {

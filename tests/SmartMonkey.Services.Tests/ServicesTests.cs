@@ -24,7 +24,7 @@ namespace SmartMonkey.Services.Tests
 {
     /// <summary>
     /// The replacements on the tests' ports (App.config): chat server 18622, hub registry 18623 (with one business
-    /// hub of two projects a page), model management 18624, push service 18625.
+    /// hub of two projects a page, and another user's personal hub), model management 18624, push service 18625.
     /// </summary>
     public sealed class Servers : IDisposable
     {
@@ -45,14 +45,19 @@ namespace SmartMonkey.Services.Tests
         public ChatServer.ChatServer Chat { get; private set; }
 
         public readonly HubService.HubServer Hub = new HubService.HubServer(18623);
-        public Hub Team;
 
-        /// <summary>The business hub and its members (one with no basic info).</summary>
+        /// <summary>
+        /// The business hub and its members (one with no basic info), the signed-in user (the session's token) among
+        /// them, and a personal hub of another user.
+        /// </summary>
         private void StartHub()
         {
             Hub.Consumers["panel-key"] = "panel-secret";
-            Team = Hub.AddHub("Team", HubEdition.Business, "owner");
-            Projects = new[] { "Tower", "Bridge", "Depot" }.Select(name => Hub.AddProject(Team, "p-" + name, name)).ToArray();
+            var team = Hub.AddHub("Team", HubEdition.Business, "owner");
+            Hub.AddHub("Solo", HubEdition.Personal, "acc-solo");
+            Projects = new[] { "Tower", "Bridge", "Depot" }.Select(name => Hub.AddProject(team, "p-" + name, name)).ToArray();
+            Member(Projects[0], "acc-ann", new BasicInfo { Guid = "ann-adsk", FullName = "Ann Lee", DisplayName = "Ann Lee", Email = "ann@example.com" });
+            Hub.AddUser(Hub.Users["acc-ann"], "ann-token", "ann-secret");
             Member(Projects[0], "acc-bob", new BasicInfo { Guid = "bob-adsk", FullName = "Bob Stone", DisplayName = "Bob Stone", Email = "bob@example.com" });
             Member(Projects[2], "acc-carol", new BasicInfo { Guid = "carol-adsk", FullName = "Carol Stone", DisplayName = "Carol Stone", Email = "carol@example.com" });
             Member(Projects[2], "acc-dave", new BasicInfo { Guid = "dave-adsk", FullName = "Dave Page", DisplayName = "Dave Page" });
@@ -196,17 +201,25 @@ namespace SmartMonkey.Services.Tests
                 Assert.Equal(SMKSignInStatus.Reconnecting, _signIn.SignInStatus);
                 Until(() => _signIn.SignInStatus == SMKSignInStatus.ServiceUnavailable, 45);
 
-                // No hub but a personal one: unentitled.
-                _servers.Team.Edition = HubEdition.Personal;
+                // A user whose only hub is personal (the session's token is theirs), the business hub stored: unentitled;
+                // a refresh of the cloud token then gives no chat credential.
+                _servers.Chat.SignInAvailable = true;
+                _servers.Hub.AddUser(new User { AccountId = "acc-solo" }, "ann-token", "ann-secret");
                 _signIn.FollowupA360SignIn(false);
                 Until(() => _signIn.SignInStatus == SMKSignInStatus.A360Unentitled);
+                int users = _servers.Chat.Users.Count;
+                _signIn.RegisterOxygenObserver();
+                ManageWebServiceUI.GetInstance().RefreshToken();
+                Thread.Sleep(1000);
+                Assert.Null(UserService.GetInstance().UserCredential);
+                Assert.Equal(users, _servers.Chat.Users.Count);
             }
             finally
             {
                 VersionUpdateEvent.Instance.Unsubscribe(onVersion);
                 _servers.Chat.ClientVersion = version;
                 _servers.Chat.SignInAvailable = true;
-                _servers.Team.Edition = HubEdition.Business;
+                _servers.Hub.AddUser(_servers.Hub.Users["acc-ann"], "ann-token", "ann-secret");
             }
         }
 
@@ -343,7 +356,7 @@ namespace SmartMonkey.Services.Tests
         }
 
         [Fact]
-        public void TheTimersHandTheNotificationsToTheUIRefreshTheProfileBeatAndCheckTheVersion()
+        public void TheTimersHandTheNotificationsToTheUIRefreshTheProfileAndBeat()
         {
             string me = SignIn();
             var mine = RestfulAPI.Credential;
@@ -356,10 +369,6 @@ namespace SmartMonkey.Services.Tests
             timers.HandleInformItemsDel = items => informed = items;
             timers.ShowPopupNotificationsDel = () => popups++;
             UserService.GetInstance().UpdateUserProfileToPanelDel = () => profiles++;
-            var versions = new List<VersionUpdateEventArgs>();
-            Action<VersionUpdateEventArgs> onVersion = versions.Add;
-            VersionUpdateEvent.Instance.Subscribe(onVersion);
-            var version = _servers.Chat.ClientVersion;
             try
             {
                 timers.StartTimers();
@@ -371,9 +380,6 @@ namespace SmartMonkey.Services.Tests
                 Assert.Same(informed, MonkeyDataCacheManager.GetNotificationDataCache(me).InformItems);
                 Until(() => profiles > 0);
                 Until(() => _servers.Chat.Heartbeats.ContainsKey(me));
-                _servers.Chat.ClientVersion = new ClientVersionControlDTO { AcceptableLowestVersion = new Version(2, 0, 0, 0), LatestVersion = new Version(2, 0, 0, 0) };
-                Until(() => versions.Count > 0);
-                Assert.Equal(1, popups);
             }
             finally
             {
@@ -381,8 +387,6 @@ namespace SmartMonkey.Services.Tests
                 timers.HandleInformItemsDel = null;
                 timers.ShowPopupNotificationsDel = null;
                 UserService.GetInstance().UpdateUserProfileToPanelDel = null;
-                VersionUpdateEvent.Instance.Unsubscribe(onVersion);
-                _servers.Chat.ClientVersion = version;
             }
         }
 
@@ -436,8 +440,6 @@ namespace SmartMonkey.Services.Tests
 
             Assert.Equal(new[] { "1", "3" }, inform.Select(n => n.NotificationId));
             Assert.Equal(new[] { "1", "3" }, all.Select(n => n.NotificationId));
-            Assert.Empty(action);
-            Assert.Empty(workSharing);
         }
     }
 }

@@ -27,18 +27,23 @@ namespace SmartMonkey.Services.Tests
             var addIn = new GalteTraApplication();
             ManageWebServiceUI.GetInstance().Login();
 
+            // The user's disk cache, which the sign-in loads just after its status (replacing the project cache).
+            string me = RestfulAPI.UpdateSmartMonkeyUser(new UserDTO { AutodeskID = "ann-adsk" }).UserId.ToString();
+            MonkeyDataCache.Serialize(me);
+            var unloaded = MonkeyDataCache.MonkeyDataCacheInstance;
+
             Assert.Equal(Result.Succeeded, addIn.OnStartup(startup));
             host.RaiseApplicationInitialized();
 
-            // The host's cloud session signs the panel in. (Mono has no PresentationFramework: the pane's page, and so the pane, is not created.)
-            Until(() => _signIn.SignInStatus == SMKSignInStatus.SignedIn);
-            string me = UserService.GetCurrentUserId();
+            // The host's cloud session signs the panel in and loads the disk cache. (Mono has no PresentationFramework:
+            // the pane's page, and so the pane, is not created.)
+            Until(() => _signIn.SignInStatus == SMKSignInStatus.SignedIn && MonkeyDataCache.MonkeyDataCacheInstance != unloaded);
             string file = Path.Combine(Path.GetTempPath(), "Core.txt");
             File.WriteAllLines(file, new[] { "FloorPlan|Level 1", "Central|cloud://Tower/Core.rvt|" + _servers.CatalogProject + ";" + _servers.Model });
             Document doc = new UIApplication(host).OpenAndActivateDocument(file).Document;
 
+            Until(() => MonkeyDataCacheManager.GetProjectCache(me).ActiveCentralModelId == _servers.Model.ToString());
             var cache = MonkeyDataCacheManager.GetProjectCache(me);
-            Assert.Equal(_servers.Model.ToString(), cache.ActiveCentralModelId);
             Assert.Equal("Core.rvt", cache.ActiveCentralModelName);
             Assert.Equal("p-Tower", cache.ActiveA360ProjectId);
             doc.SynchronizeWithCentral("roof added");

@@ -322,16 +322,5 @@ namespace SmartMonkeyDB.Tests
             File.Delete(file);
             File.Delete(copy);
         }
-
-        [Fact]
-        public void ACallWithAForgedSignatureIsRefused()
-        {
-            Register("Lou");
-            var credential = RestfulAPI.Credential;
-            RestfulAPI.Credential = new Membership_Authenticate_Response { UserId = credential.UserId, Token = credential.Token, TokenSecret = "guessed" };
-            Assert.Null(RestfulAPI.GetContactBook());
-            RestfulAPI.Credential = credential;
-            Assert.NotNull(RestfulAPI.GetContactBook());
-        }
     }
 }

@@ -10,7 +10,8 @@ namespace Autodesk.UserControls
 {
     /// <summary>
     /// The conversation area: the recent chats beside the talk page of the conversation a chat event opens. A
-    /// chat event that doesn't open its page adds its new messages to that conversation's unread count.
+    /// chat event that doesn't open its page adds its new messages to that conversation's unread count. A sign-out
+    /// hides the talk page and forgets its conversations, so the next user sees none of them.
     /// </summary>
     public partial class MultiTalkPage : UserControl
     {
@@ -20,6 +21,7 @@ namespace Autodesk.UserControls
             // looks whether that is the one it shows.
             ChatEvent.Instance.Subscribe(OnChatEvent);
             DeleteTalkEvent.Instance.Subscribe(OnDeleteTalk);
+            SignOutEvent.Instance.Subscribe(OnSignOut);
 
             InitializeComponent();
         }
@@ -61,6 +63,13 @@ namespace Autodesk.UserControls
                 talkPage.Visibility = Visibility.Collapsed;
             }
             TalkPageViewModelCache.RemoveTalkTarget(arg.Conversation);
+        }
+
+        private void OnSignOut(SignOutEventArgs arg)
+        {
+            talkPage.Visibility = Visibility.Collapsed;
+            talkPage.Talker = null;
+            TalkPageViewModelCache.Clear();
         }
     }
 }

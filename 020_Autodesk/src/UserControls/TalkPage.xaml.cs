@@ -159,6 +159,7 @@ namespace Autodesk.UserControls
 
             // keep the timer from getting latest messages while the talker is being set
             m_settingTalkerLock = true;
+            StartGetMessageTimer();
 
             Talker = talker;
 
@@ -208,7 +209,8 @@ namespace Autodesk.UserControls
             if(_timer == null)
             {
                 // The interval is read only when the timer is created. A change in push setting
-                // applies after sign-out clears the timer and the message panel starts it again.
+                // applies after sign-out clears the timer and a conversation or the message panel
+                // starts it again.
                 _timer = new System.Timers.Timer(CommonUtilities.GetPoolingTime(PoolingTimeType.NewMessage, MessagingBroker.IsPushNotificationEnabled()));
                 _timer.Elapsed += new ElapsedEventHandler(GetLatestMessagesTimer_Tick);
                 _timer.Start();
@@ -219,8 +221,8 @@ namespace Autodesk.UserControls
         {
             if (_timer != null)
             {
-                // Nulling the timer lets StartGetMessageTimer build a new one when the message
-                // panel becomes active again.
+                // Nulling the timer lets StartGetMessageTimer build a new one when a conversation
+                // is set or the message panel becomes active again.
                 _timer.Stop(); 
                 _timer = null;
             }

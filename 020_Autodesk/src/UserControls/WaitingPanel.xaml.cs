@@ -19,6 +19,8 @@ namespace Autodesk.UserControls
             InitializeComponent();
 
             m_signInManager.PropertyChanged += OnSignInStateChanged;
+            // The services may have begun, or ended, a sign-in before the panel was made.
+            OnSignInStateChanged(m_signInManager, new PropertyChangedEventArgs("SignInStatus"));
         }
 
         private void OnSignIn(object sender, RoutedEventArgs e)

@@ -10,9 +10,14 @@ namespace Autodesk.SmartMonkey.API.Impl
             ServiceFactory.CreateSignInManager().FollowupA360SignIn(false);
         }
 
+        /// <summary>Handed on only while signed in to the chat server, so a refresh passes no entitlement or version check.</summary>
         public void OnTokenRefreshed()
         {
-            ServiceFactory.CreateSignInManager().OnTokenRefreshed();
+            var signIn = ServiceFactory.CreateSignInManager();
+            if (signIn.IsSignedInSMK())
+            {
+                signIn.OnTokenRefreshed();
+            }
         }
 
         public void OnSignedOut()
