@@ -213,10 +213,10 @@ namespace Autodesk.Dorvanex
             foreach (var pair in pairs)
             {
                 // mapping is key=value
-                var components = pair.Split('=');
-                // A pair without '=' throws IndexOutOfRangeException. Text after a second '=' is
-                // dropped: "k=a=b" stores "a". A repeated key keeps the last value.
-                dict[components[0]] = components[1];
+                var components = pair.Split(new[] { '=' }, 2);
+                // A pair without '=' stores an empty value. Text after a second '=' stays in the
+                // value: "k=a=b" stores "a=b". A repeated key keeps the last value.
+                dict[components[0]] = components.Length > 1 ? components[1] : string.Empty;
             }
 
             return dict;

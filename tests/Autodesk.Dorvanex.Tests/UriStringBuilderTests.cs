@@ -25,6 +25,8 @@ namespace Autodesk.Dorvanex.Tests
             Assert.Equal("3", builder.QueryComponents["x"]);
             Assert.Equal(81, builder.Port);
             Assert.Null(UriStringBuilder.CombineQueryComponents(UriStringBuilder.ParseQuery("?")));
+            var query = UriStringBuilder.ParseQuery("?flag&k=a=b");
+            Assert.Equal(("", "a=b"), (query["flag"], query["k"]));
         }
     }
 }
