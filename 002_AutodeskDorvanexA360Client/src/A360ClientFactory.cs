@@ -139,13 +139,12 @@ namespace Autodesk.Dorvanex.A360Client
         /// <param name="container">The container to load the default configuration in.</param>
         private static void LoadDefaultConfiguration(UnityContainer container)
         {
-            // Hierarchical lifetime keeps one instance per container, so repeated Create calls on
-            // the same container may return that instance rather than one built from the new
-            // credentials.
-            container.RegisterType<IProjectClient, ProjectClient.ProjectClient>(new HierarchicalLifetimeManager());
-            container.RegisterType<IUserClient, UserClient.UserClient>(new HierarchicalLifetimeManager());
-            container.RegisterType<IDataClient, DataClient.DataClient>(new HierarchicalLifetimeManager());
-            container.RegisterType<IHubClient, HubClient.HubClient>(new HierarchicalLifetimeManager());
+            // Transient lifetime builds a new instance on every Create call, so each client is
+            // built from the credentials passed to that call.
+            container.RegisterType<IProjectClient, ProjectClient.ProjectClient>(new TransientLifetimeManager());
+            container.RegisterType<IUserClient, UserClient.UserClient>(new TransientLifetimeManager());
+            container.RegisterType<IDataClient, DataClient.DataClient>(new TransientLifetimeManager());
+            container.RegisterType<IHubClient, HubClient.HubClient>(new TransientLifetimeManager());
         }
         #endregion
     }

@@ -218,6 +218,9 @@ namespace Autodesk.Dorvanex.A360Client.Tests
                 var strangerHub = stranger.AddHub("Stranger", HubEdition.Business, "eve");
                 Assert.Equal(ErrorCode.AuthenticationFail, await Fails(() => hubs.CheckSkyscraperExtensionAsync(new CheckSkyscraperExtensionRequest("t", strangerHub.SiteUrl))));
             }
+            // A client made again with other credentials signs with those.
+            var otherSecret = A360ClientFactory.CreateHubClient(new BasicCredentials("test-key", "other-secret"));
+            Assert.Equal(ErrorCode.AuthenticationFail, await Fails(() => otherSecret.GetHubsAsync(new GetHubsRequest("token-alice"))));
             // No answer at all (nothing listens on the discard port) is the timeout the panel reports as unavailable.
             var unreachable = new CheckSkyscraperExtensionRequest("t", new Uri("http://127.0.0.1:9/")) { RetryOptions = new RetryOptions() };
             Assert.Equal(ErrorCode.RequestTimeout, await Fails(() => hubs.CheckSkyscraperExtensionAsync(unreachable)));
