@@ -153,14 +153,15 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(RetryOptions.DefaultExponential, cancellationToken,
                     () =>
                         {
                             // The PATCH request is built inside the delegate so that every attempt
                             // gets a new message. HttpMethod has no static PATCH member here, so
-                            // the verb is created from its name. The same content instance is
-                            // attached on every attempt.
-                            var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = content };
+                            // the verb is created from its name. A new copy of the buffered
+                            // content is attached on every attempt.
+                            var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = createContent() };
 
                             return client.SendAsync(request, cancellationToken);
                         })
@@ -181,12 +182,13 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, RetryOptions retryOptions, CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(retryOptions, cancellationToken,
                     () =>
                         {
                             // As in the overload above, a new PATCH message is created for each
-                            // attempt and the caller's content instance is reused.
-                            var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = content };
+                            // attempt with a new copy of the buffered content.
+                            var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = createContent() };
 
                             return client.SendAsync(request, cancellationToken);
                         })
@@ -320,10 +322,11 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PostWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // The caller's content instance is handed to PostAsync on every attempt. Any retry
-            // sends that same object again.
+            // The caller's content is buffered once and a new copy is handed to PostAsync on
+            // every attempt.
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(RetryOptions.DefaultExponential, cancellationToken,
-                    () => client.PostAsync(requestUri, content, cancellationToken))
+                    () => client.PostAsync(requestUri, createContent(), cancellationToken))
                 .ConfigureAwait(false);
         }
 
@@ -341,10 +344,11 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PostWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, RetryOptions retryOptions, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // The same content instance is reused on each attempt under the caller's retry
+            // A new copy of the buffered content is sent on each attempt under the caller's retry
             // options.
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(retryOptions, cancellationToken,
-                    () => client.PostAsync(requestUri, content, cancellationToken))
+                    () => client.PostAsync(requestUri, createContent(), cancellationToken))
                 .ConfigureAwait(false);
         }
 
@@ -446,9 +450,10 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PutWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // The caller's content is passed unchanged to every attempt.
+            // A new copy of the caller's buffered content is passed to every attempt.
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(RetryOptions.DefaultExponential, cancellationToken,
-                    () => client.PutAsync(requestUri, content, cancellationToken))
+                    () => client.PutAsync(requestUri, createContent(), cancellationToken))
                 .ConfigureAwait(false);
         }
 
@@ -467,8 +472,9 @@ namespace Autodesk.Dorvanex.Http
         public static async Task<HttpResponseMessage> PutWithRetryAsync(
             this HttpClient client, Uri requestUri, HttpContent content, RetryOptions retryOptions, CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(retryOptions, cancellationToken,
-                    () => client.PutAsync(requestUri, content, cancellationToken))
+                    () => client.PutAsync(requestUri, createContent(), cancellationToken))
                 .ConfigureAwait(false);
         }
 
@@ -786,6 +792,29 @@ namespace Autodesk.Dorvanex.Http
                     // SendRequestAsync.
                     return RetryPolicy.NoRetry;
             }
+        }
+
+        /// <summary>
+        /// Reads the caller's content once and returns a factory of copies with the same headers,
+        /// since a sent content can't be sent again.
+        /// </summary>
+        private static async Task<Func<HttpContent>> BufferContentAsync(HttpContent content)
+        {
+            if (content == null)
+            {
+                return () => null;
+            }
+            var body = await content.ReadAsByteArrayAsync().ConfigureAwait(false);
+            var headers = content.Headers.ToList();
+            return () =>
+            {
+                var copy = new ByteArrayContent(body);
+                foreach (var header in headers)
+                {
+                    copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                return copy;
+            };
         }
 
         /// <summary>
