@@ -174,11 +174,11 @@ namespace Autodesk.Dorvanex.Net.Http
         /// </summary>
         public static int GetXForwardedPort(this HttpRequestHeaders headers)
         {
-            // -1 marks absence; a value that is not numeric throws from the conversion rather than
-            // giving -1.
+            // -1 marks absence, and also a value that is not numeric.
             int port = -1;
-            // A header that is found but yields no value returns 0, the int default, not -1.
-            if (headers.TryGetValue("X-Forwarded-Port", out port))
+            string value;
+            // A header that is found but yields no number returns -1 as well.
+            if (headers.TryGetValue("X-Forwarded-Port", out value) && int.TryParse(value, out port))
             {
                 return port;
             }
