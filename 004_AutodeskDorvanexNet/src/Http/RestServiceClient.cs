@@ -174,10 +174,11 @@ namespace Autodesk.Dorvanex.Net.Http
             }
             finally
             {
-                // Only buffered responses release the HttpResponseMessage here. An unbuffered
-                // response keeps it open, so the response marshaller's result may still hold the
-                // live content stream and ownership passes to the caller.
-                if (response != null && response.IsBuffered && httpResponse != null)
+                // Buffered responses, and calls that produced no response, release the
+                // HttpResponseMessage here. An unbuffered response keeps it open, so the response
+                // marshaller's result may still hold the live content stream and ownership passes
+                // to the caller.
+                if (httpResponse != null && (response == null || response.IsBuffered))
                 {
                     httpResponse.Dispose();
                 }
