@@ -176,6 +176,7 @@ namespace Autodesk.Revit.Addin.ExportViewSelector.ExportViewDataStorage
         private void Initialize(Document doc)
         {
             Document = doc;
+            ViewSet = new List<View>();
         }
     }
 }
