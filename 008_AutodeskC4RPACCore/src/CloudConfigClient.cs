@@ -45,6 +45,12 @@ namespace Autodesk.C4R.PAC.Core
 		private volatile RevitCloudClientSettingsWrapper _rvtCloudSettingsWrapper;
 
 		/// <summary>
+		/// Wrappers replaced by RefreshAsync; kept alive for readers still holding them and
+		/// released when this client is disposed.
+		/// </summary>
+		private readonly List<RevitCloudClientSettingsWrapper> _retiredWrappers = new List<RevitCloudClientSettingsWrapper>();
+
+		/// <summary>
 		/// Initializes the client to store configuration settings.
 		/// </summary>
 		/// <param name="clientSettingsUri">uri for service client to accessor settings.</param>
@@ -159,10 +165,10 @@ namespace Autodesk.C4R.PAC.Core
                 // undeterministic cache access
                 lock (syncRoot2)
                 {
-                    // The old wrapper is disposed before the volatile field is replaced, so a
-                    // reader that fetched the old reference just before the swap may still be
-                    // using a disposed wrapper.
-                    _rvtCloudSettingsWrapper?.Dispose();
+                    // The old wrapper is retired rather than disposed, so a reader that fetched
+                    // the old reference just before the swap can still use it safely.
+                    if (_rvtCloudSettingsWrapper != null)
+                        _retiredWrappers.Add(_rvtCloudSettingsWrapper);
                     _rvtCloudSettingsWrapper = tmpWrapper;
                 }
             }
@@ -183,6 +189,12 @@ namespace Autodesk.C4R.PAC.Core
 					// Only the managed wrapper is released; there are no unmanaged resources, so
 					// the disposing=false path just marks the object disposed.
 					_rvtCloudSettingsWrapper?.Dispose();
+					lock (syncRoot2)
+					{
+						foreach (var retired in _retiredWrappers)
+							retired.Dispose();
+						_retiredWrappers.Clear();
+					}
 				}
 
 				_disposedValue = true;
