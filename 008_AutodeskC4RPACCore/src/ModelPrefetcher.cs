@@ -168,7 +168,7 @@ namespace Autodesk.C4R.PAC.Core
             Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.ModelIdentity modelIdentity = new Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.ModelIdentity(
                 new Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.GUIDValue(Guid.Parse(cacheMetadata.ModelGuid)));
 
-            ICacheModelManager pacCacheManager = PACHelper.GetCacheModelManager(cacheMetadata.ProjectLocation,
+            ICacheModelManager pacCacheManager = PACHelper.GetCacheModelManager(Path.Combine(cacheMetadata.ProjectLocation, "PacCache"),
                                                                                 modelIdentity.IdentityGUID.GUID,
                                                                                 cacheMetadata.CacheLocations);
             // Clean up existing cache if any of the folders has been deleted.
