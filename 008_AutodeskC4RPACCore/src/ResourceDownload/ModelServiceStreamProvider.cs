@@ -101,8 +101,8 @@ namespace Autodesk.C4R.PAC.Core.ResourceDownload
                 var entry = _cacheEntries.Single(i => i.ResourceInfo == resource);
                 if (entry.Uri == null)
                 {
-                    // The refresh only covers the first 50 entries, so a resource further down the
-                    // list can still return null after this call.
+                    // The forced refresh includes this resource, but it can still return null if the
+                    // service returns no URI for it.
                     RefreshCache(sessionToken, resource);
                     entry = _cacheEntries.Single(i => i.ResourceInfo == resource);
                 }
@@ -135,9 +135,13 @@ namespace Autodesk.C4R.PAC.Core.ResourceDownload
                 }
 
                 var region = sessionToken.ModelLocation?.Region ?? PacUtils.DefaultRegion;
-                // Always takes the first 50 entries in list order; later entries are reached only
-                // as callers remove earlier ones with RemoveResource.
+                // Takes the first 50 entries in list order; a forced resource outside them takes the
+                // last slot, and other later entries are reached as callers remove earlier ones.
                 List<SignedUriCacheEntry> batch = _cacheEntries.Take(BatchSize).ToList();
+                if (forceRefresh && !batch.Any(c => c.ResourceInfo == resourceToForceUpdate))
+                {
+                    batch[batch.Count - 1] = _cacheEntries.Single(c => c.ResourceInfo == resourceToForceUpdate);
+                }
                 _logger.Debug($"Start refresh Signed URI Cache. Batch size is {batch.Count}. Force refresh = {forceRefresh}");
 
                 var timer = new System.Diagnostics.Stopwatch();
