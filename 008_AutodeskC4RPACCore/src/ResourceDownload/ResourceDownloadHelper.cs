@@ -210,7 +210,7 @@ namespace Autodesk.C4R.PAC.Core.ResourceDownload
                 Uri = uri
             };
 
-            string providerName = _cloudConfigClient.GetDataStorageProviderName(resourceToDownload.SessionToken.ModelLocation.Region);
+            string providerName = _cloudConfigClient.GetDataStorageProviderName(resourceToDownload.SessionToken.ModelLocation?.Region ?? PacUtils.DefaultRegion);
             IDataStorage provider = _dataStorageProvider.GetStorageProvider(providerName);
 
             var stopWatch = new Stopwatch();
