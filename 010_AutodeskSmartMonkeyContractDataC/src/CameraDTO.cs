@@ -56,8 +56,9 @@ namespace Autodesk.SmartMonkey.Contract.DataContracts
         public DistanceType NearDistanceType;
 
         /// <summary>
-        /// Unlike its neighbours this field has no DataMember, so it is not sent and arrives as 0.
+        /// Like its neighbours this field has a DataMember, so it is sent with the near distance.
         /// </summary>
+        [DataMember]
         public double FarDistance;
 
         [DataMember]
