@@ -272,7 +272,7 @@ namespace Autodesk.SmartMonkey.ViewModels
                 }
                 
                 // The active central model wins over the project's own model name for its caption.
-                if (cache.ActiveCentralModelId == modelId)
+                if (cache != null && cache.ActiveCentralModelId == modelId)
                 {
                     groupName = string.Format(Resources.Resources.ActiveModelGroupCaption, cache.ActiveCentralModelName);
                 }
