@@ -83,6 +83,7 @@ public class ManagementClientFactory
             _isConfigured = true;
             return;
         }
+        throw new InvalidOperationException($"Unable to load '{UnityConfigSection}' section.");
     }
 
     public IProjectClient CreateProjectClient()
