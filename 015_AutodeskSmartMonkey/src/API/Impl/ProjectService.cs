@@ -43,7 +43,7 @@ namespace Autodesk.SmartMonkey.API.Impl
             _a360ProjectClient = a360ProjectClient;
             _bufferedModel = new CentralFileInfo();
 
-            // Sign-in and sign-out both route through OnRevitDocumentChanged, so the active model
+            // Sign-in and sign-out both route through OnRevitDocumentChangedImpl, so the active model
             // follows the signed-in user.
             SignInEvent.Instance.Subscribe(OnSignedIn);
             PreSignOutEvent.Instance.Subscribe(OnPreSignOut);
@@ -264,7 +264,13 @@ namespace Autodesk.SmartMonkey.API.Impl
                         projectDTOs.Add(projectDTO);
 
                         // Get members
-                        getMemberTasks.Add(_a360ProjectClient.GetMembersAsync(new GetMembersRequest("RemoveMeLater", new Uri(projectDTO.HubUri), project.Id, 0, Maximum_Member_Count)).ContinueWith(
+                        Uri memberHubUri;
+                        if (!Uri.TryCreate(projectDTO.HubUri, UriKind.Absolute, out memberHubUri))
+                        {
+                            projectDTO.Members = new List<A360User>();
+                            continue;
+                        }
+                        getMemberTasks.Add(_a360ProjectClient.GetMembersAsync(new GetMembersRequest("RemoveMeLater", memberHubUri, project.Id, 0, Maximum_Member_Count)).ContinueWith(
                             (ut) =>
                             {
                                 if (ut.IsCompleted && !ut.IsFaulted && !ut.IsCanceled && ut.Result.StatusCode == HttpStatusCode.OK)
@@ -321,10 +327,16 @@ namespace Autodesk.SmartMonkey.API.Impl
                     }
 
                     // update active project id
-                    projectCache.ActiveA360ProjectId = localActiveProjectId;
+                    if (projectCache != null)
+                    {
+                        projectCache.ActiveA360ProjectId = localActiveProjectId;
+                    }
                     
                     UpdateProjectCache(currentUserId, projectDTOs, modelMapping);
-                    UpdateCentralModel(currentUserId, projectCache, modelMapping);
+                    if (projectCache != null)
+                    {
+                        UpdateCentralModel(currentUserId, projectCache, modelMapping);
+                    }
                 }
             }
         }
@@ -433,7 +445,12 @@ namespace Autodesk.SmartMonkey.API.Impl
         {
             // Before sign-out the active model is cleared by replaying an empty document, so no
             // stale model stays in the cache.
-            OnRevitDocumentChanged(new CentralFileInfo());
+            DBProxyHelper.DBProxy.Invoke(() =>
+            {
+                CentralFileInfo openModel = _bufferedModel;
+                OnRevitDocumentChangedImpl(new CentralFileInfo());
+                _bufferedModel = openModel;
+            });
         }
     }
 }
