@@ -135,7 +135,11 @@ namespace Autodesk.SmartMonkey.Service.Impl
             }
 
             // chat & notification is special, we are not able to distinguish active or not. 
-            MessageType messageType = (MessageType)Enum.Parse(typeof(MessageType), packageMsg.Head);
+            MessageType messageType;
+            if (!Enum.TryParse(packageMsg.Head, out messageType))
+            {
+                return;
+            }
 
             // adding explicit message type handling, to avoid constantly refreshing (for features/databases/models/projects)
             switch (messageType)
