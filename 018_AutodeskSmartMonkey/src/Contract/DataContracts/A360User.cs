@@ -29,9 +29,9 @@ namespace Autodesk.SmartMonkey.Contract.DataContracts
         public int GetHashCode(A360User obj)
         {
             if (obj == null) return 0;
-            // A user whose AutodeskId is null throws here, while Equals treats two such users as
+            // A user whose AutodeskId is null hashes to 0, since Equals treats two such users as
             // equal.
-            return obj.AutodeskId.GetHashCode();
+            return obj.AutodeskId == null ? 0 : obj.AutodeskId.GetHashCode();
         }
     }
 }
