@@ -29,6 +29,13 @@ namespace Autodesk.SmartMonkey.DB
         [NonSerialized]
         private static MonkeyDataCache s_monkeyDataCache = new MonkeyDataCache();
 
+        /// <summary>
+        /// True while OnResolveAssembly is loading on this thread, so a nested resolve request
+        /// for the same load returns null instead of calling Assembly.Load again.
+        /// </summary>
+        [ThreadStatic]
+        private static bool s_resolving;
+
         //every time we publish, the cache version should be changed to the new data to avoid old style cahced incompartibe issue
         //for example, for LMV, one day we change the data style of LMV, then we have to chaned to a new version
         //when the cache version is not the same, we won't use the cache
@@ -164,8 +171,13 @@ namespace Autodesk.SmartMonkey.DB
         /// </summary>
         private static Assembly OnResolveAssembly(object sender, ResolveEventArgs args)
         {
+            if (s_resolving)
+            {
+                return null;
+            }
             try
             {
+                s_resolving = true;
                 Assembly thisAssembly = Assembly.Load(args.Name);
                 if (thisAssembly != null)
                 {
@@ -174,6 +186,10 @@ namespace Autodesk.SmartMonkey.DB
             }catch(Exception e)
             {
                 LogUtilities.LogWarn(typeof(MonkeyDataCache), e.Message);
+            }
+            finally
+            {
+                s_resolving = false;
             }
 
             return Assembly.GetExecutingAssembly();
