@@ -28,13 +28,13 @@ namespace Autodesk.SmartMonkey.DBAPI
             }
             
             // Checked before the second item, so if both are hosts the first still sorts ahead.
-            if (membership1.HostId == membership1.User.UserId)
+            if (membership1.User != null && membership1.HostId == membership1.User.UserId)
             {
                 return -1;
             }
 
             //default it going to be 0
-            if (membership2.HostId == membership2.User.UserId)
+            if (membership2.User != null && membership2.HostId == membership2.User.UserId)
             {
                 return 1;
             }
