@@ -99,10 +99,10 @@ namespace Autodesk.SmartMonkey.DBAPI
                 else
                 {
                     // The cast throws InvalidOperationException if either timestamp is null.
-                    // Seconds is only the seconds component, so messages 2 min 0.4 s apart give 0
-                    // and fall through to comparing the text.
+                    // The whole gap is truncated to seconds, so only messages less than one second
+                    // apart fall through to comparing the text.
                     TimeSpan diffSec = (TimeSpan)(other.TimeStamp - TimeStamp);
-                    if (diffSec.Seconds == 0)
+                    if ((long)diffSec.TotalSeconds == 0)
                     {
                         return Message == other.Message;
                     }
