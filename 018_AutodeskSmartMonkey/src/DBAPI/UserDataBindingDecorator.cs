@@ -361,7 +361,7 @@ namespace Autodesk.SmartMonkey.DBAPI
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return UserId == null ? 0 : UserId.GetHashCode();
         }
 
         #endregion Operator Override
