@@ -120,6 +120,14 @@ namespace Autodesk.SmartMonkey.BinderCommand
                 var userId = ctMenuParam[0].ToString();
                 AddContactFromProjectMember(categoryId, userId);
             }
+            else if (mod == CategoryMenuItemsEnvironment.AddFromNotification)
+            {
+                var notificationDecorator = ctMenuParam[0] as NotificationDataBindingDecorator;
+                if (notificationDecorator != null)
+                {
+                    AddContactFromProjectMember(categoryId, notificationDecorator.FromId);
+                }
+            }
         }
         #endregion
 
