@@ -234,7 +234,7 @@ namespace Autodesk.SmartMonkey
                 notfications = userCache.Notifications == null ? null : userCache.Notifications.Where(n => !string.IsNullOrEmpty(n.Message)).ToList();
             }
 
-            viewModel.Notifications = new ListCollectionView(notfications);
+            viewModel.Notifications = new ListCollectionView(notfications ?? new List<NotificationDataBindingDecorator>());
             viewModel.CurrentPosition = 0;
             if ((notfications != null) && (notfications.Count > 0))
             {
