@@ -36,9 +36,6 @@ namespace Autodesk.SmartMonkey.Utilities
             ListBox listBox = sender as ListBox;
             if (listBox == null) return;
 
-            var targetPoint = e.GetPosition(listBox);
-            var targetY = targetPoint.Y;
-
             var scrollViewer = GetParentScrollViewer(listBox);
 
             if (scrollViewer == null) return;
@@ -52,7 +49,7 @@ namespace Autodesk.SmartMonkey.Utilities
                 // auto scroll up
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - dragScrollTolerance);
             }
-            else if (targetY > scrollViewer.ActualHeight - dragScrollTolerance)
+            else if (scrollY > scrollViewer.ActualHeight - dragScrollTolerance)
             {
                 // auto scroll down
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + dragScrollTolerance);
