@@ -17,7 +17,7 @@ namespace Autodesk.SmartMonkey.Utilities
         //paste image directly
         public static PasteResult OnPaste(this RichTextBox box, BitmapSource bs)
         {
-            PasteResult result = new PasteResult();
+            PasteResult result = new PasteResult { PasteRes = PasteResultEnum.Failure };
             try
             {
                 var image = CreateImage(bs);
