@@ -130,6 +130,8 @@ namespace Autodesk.UserControls
 
             if (string.IsNullOrWhiteSpace(arg.Key))
             {
+                LatestSearchTimeStamp = arg.TimeStamp;
+                IsLoading = false;
                 IsPromptShow = true;
                 Clear();
                 return;
