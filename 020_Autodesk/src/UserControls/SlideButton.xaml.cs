@@ -92,8 +92,7 @@ namespace Autodesk.UserControls
 
             this.Click += new RoutedEventHandler(SlideButton_Click);
 
-            // Duration is read only once here. Later changes to Duration do not change the timer
-            // interval.
+            // The interval is read from Duration again each time the timer starts.
             m_durationTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(Duration)
@@ -175,6 +174,7 @@ namespace Autodesk.UserControls
 
         private void StartDurationTimer()
         {
+            m_durationTimer.Interval = TimeSpan.FromSeconds(Duration);
             m_durationTimer.Start();
         }
 
