@@ -183,9 +183,8 @@ namespace Autodesk.Revit.UI.CollaborateBrowser.Services
             // note that the order of parameters with same key is not specified here.
             foreach (var kv in query_params)
             {
-                // Splitting on every '=' keeps only the text before the second one, so a value
-                // containing '=' is truncated.
-                var a_kv = kv.Split(new char[]{'='});
+                // Only the first '=' splits, so a value containing '=' is kept whole.
+                var a_kv = kv.Split(new char[]{'='}, 2);
                 builder.QueryComponents.Add(a_kv[0], a_kv[1]);
             }
         }
