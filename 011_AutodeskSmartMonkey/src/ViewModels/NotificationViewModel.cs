@@ -1,6 +1,7 @@
 using Autodesk.SmartMonkey.DBAPI;
 using Microsoft.Practices.Prism.ViewModel;
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
@@ -23,8 +24,8 @@ namespace Autodesk.SmartMonkey.ViewModels
             m_parent = parent;
             var dataCache = Autodesk.SmartMonkey.DB.MonkeyDataCacheManager.GetNotificationDataCache(UserService.GetCurrentUserId());
             // Throws if no notification cache exists for the current user, since dataCache is used
-            // without a check.
-            this.Notifications = new ListCollectionView(dataCache.Notifications);
+            // without a check. A cache without a notification list shows an empty one.
+            this.Notifications = new ListCollectionView(dataCache.Notifications ?? new ObservableCollection<NotificationDataBindingDecorator>());
         }
 
         public ListCollectionView Notifications
