@@ -372,8 +372,9 @@ namespace Autodesk.SmartMonkey.ViewModels
             }
 
             var projectCache = MonkeyDataCacheManager.GetProjectCache(UserService.GetCurrentUserId());
-            // projectCache is not null-checked here, unlike in HandleProjectChangedEvent.
-            if (String.IsNullOrEmpty(projectCache.ActiveA360ProjectId) ||
+            // A missing cache, as around sign-out, can't show a project's timeline.
+            if (projectCache == null ||
+                String.IsNullOrEmpty(projectCache.ActiveA360ProjectId) ||
                 projectCache.Items == null )
             {
                 return false;
