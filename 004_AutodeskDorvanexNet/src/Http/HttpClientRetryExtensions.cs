@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Threading;
@@ -124,14 +125,15 @@ namespace Autodesk.Dorvanex.Net.Http
         /// </summary>
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(this HttpClient client, Uri requestUri, HttpContent content, CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
                 () =>
                 {
                     // The request is created inside the delegate so each retry sends a new
-                    // message. The content instance is shared across attempts.
-                    var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = content };
+                    // message, with a new copy of the buffered content.
+                    var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = createContent() };
 
                     return client.SendAsync(request, cancellationToken);
                 }).ConfigureAwait(false);
@@ -142,13 +144,14 @@ namespace Autodesk.Dorvanex.Net.Http
         /// </summary>
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(this HttpClient client, Uri requestUri, HttpContent content, RetryOptions retryOptions, CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
                 () =>
                 {
-                    // A new message is created per attempt, wrapping the same caller content.
-                    var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = content };
+                    // A new message is created per attempt, wrapping a new copy of the content.
+                    var request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = createContent() };
 
                     return client.SendAsync(request, cancellationToken);
                 }).ConfigureAwait(false);
@@ -256,10 +259,11 @@ namespace Autodesk.Dorvanex.Net.Http
             HttpContent content,
             CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
-                () => client.PostAsync(requestUri, content, cancellationToken))
+                () => client.PostAsync(requestUri, createContent(), cancellationToken))
                     .ConfigureAwait(false);
         }
 
@@ -273,10 +277,11 @@ namespace Autodesk.Dorvanex.Net.Http
             RetryOptions retryOptions,
             CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
-                () => client.PostAsync(requestUri, content, cancellationToken))
+                () => client.PostAsync(requestUri, createContent(), cancellationToken))
                     .ConfigureAwait(false);
         }
 
@@ -357,10 +362,11 @@ namespace Autodesk.Dorvanex.Net.Http
             HttpContent content,
             CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
-                () => client.PutAsync(requestUri, content, cancellationToken))
+                () => client.PutAsync(requestUri, createContent(), cancellationToken))
                     .ConfigureAwait(false);
         }
 
@@ -374,10 +380,11 @@ namespace Autodesk.Dorvanex.Net.Http
             RetryOptions retryOptions,
             CancellationToken cancellationToken = default(CancellationToken))
         {
+            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
-                () => client.PutAsync(requestUri, content, cancellationToken))
+                () => client.PutAsync(requestUri, createContent(), cancellationToken))
                     .ConfigureAwait(false);
         }
 
@@ -660,9 +667,8 @@ namespace Autodesk.Dorvanex.Net.Http
                     .ExecuteAsync(async () =>
                     {
                         // Each attempt calls the delegate again, so request messages and content
-                        // built inside it are fresh per attempt. Overloads that capture
-                        // caller-supplied HttpContent send that same content object on every
-                        // attempt.
+                        // built inside it are fresh per attempt. Overloads that take
+                        // caller-supplied HttpContent send a new copy of it on every attempt.
                         HttpResponseMessage response = await clientRequest().ConfigureAwait(false);
 
                         if (!response.IsSuccessStatusCode)
@@ -686,6 +692,29 @@ namespace Autodesk.Dorvanex.Net.Http
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Reads the caller's content once and returns a factory of copies with the same headers,
+        /// since a sent content can't be sent again.
+        /// </summary>
+        private static async Task<Func<HttpContent>> BufferContentAsync(HttpContent content)
+        {
+            if (content == null)
+            {
+                return () => null;
+            }
+            var body = await content.ReadAsByteArrayAsync().ConfigureAwait(false);
+            var headers = content.Headers.ToList();
+            return () =>
+            {
+                var copy = new ByteArrayContent(body);
+                foreach (var header in headers)
+                {
+                    copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                return copy;
+            };
         }
 
         private static JsonMediaTypeFormatter CreateDefaultJsonFormatter()
