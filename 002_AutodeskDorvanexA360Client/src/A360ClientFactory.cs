@@ -36,7 +36,6 @@ namespace Autodesk.Dorvanex.A360Client
             // The static constructor runs once, before the first factory call, so every Create
             // method sees a container that is already configured.
             _container = new UnityContainer();
-            _container = new UnityContainer();
             Configure(_container);
         }
 

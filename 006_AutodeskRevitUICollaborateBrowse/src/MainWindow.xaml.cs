@@ -144,11 +144,11 @@ namespace Autodesk.Revit.UI.CollaborateBrowser
         /// <summary>
         /// Backspace and the arrow keys skip the accelerator pass and keep their default handling.
         /// </summary>
-        private List<int> ignoreKeyCodes = new List<int>() { (int)KeyInterop.VirtualKeyFromKey(Key.Back), 
-                                                             (int)KeyInterop.VirtualKeyFromKey(Key.Left), 
-                                                             (int)KeyInterop.VirtualKeyFromKey(Key.Right),
-                                                             (int)KeyInterop.VirtualKeyFromKey(Key.Up),
-                                                             (int)KeyInterop.VirtualKeyFromKey(Key.Down)};
+        private List<int> ignoreKeyCodes = new List<int>() { KeyInterop.VirtualKeyFromKey(Key.Back), 
+                                                             KeyInterop.VirtualKeyFromKey(Key.Left), 
+                                                             KeyInterop.VirtualKeyFromKey(Key.Right),
+                                                             KeyInterop.VirtualKeyFromKey(Key.Up),
+                                                             KeyInterop.VirtualKeyFromKey(Key.Down)};
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {

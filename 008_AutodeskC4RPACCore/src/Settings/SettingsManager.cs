@@ -131,7 +131,7 @@ namespace Autodesk.C4R.PAC.Core.Settings
                 }
                 else
                 {
-                    _logger.Warn(String.Format("The value is not correct. The default value is taken for DiskCacheLimitGB setting."));
+                    _logger.Warn("The value is not correct. The default value is taken for DiskCacheLimitGB setting.");
                     // Fallback when the key is missing or not an integer; nothing is written back,
                     // so the next read repeats the warning.
                     return 5;

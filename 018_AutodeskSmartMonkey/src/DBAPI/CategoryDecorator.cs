@@ -160,7 +160,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 do
                 {
                     assumed = handler;
-                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Combine((Delegate)assumed, (Delegate)value);
+                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Combine(assumed, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref m_propertyChanged, newHandler, assumed);
                 }
                 while (handler != assumed);
@@ -174,7 +174,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 do
                 {
                     assumed = handler;
-                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Remove((Delegate)assumed, (Delegate)value);
+                    PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)System.Delegate.Remove(assumed, value);
                     handler = System.Threading.Interlocked.CompareExchange(ref m_propertyChanged, newHandler, assumed);
                 }
                 while (handler != assumed);

@@ -22,7 +22,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 return 0;
             }
 
-            if ((object)membership1 == (object)membership2)
+            if (ReferenceEquals(membership1, membership2))
             {
                 return 0;
             }
