@@ -134,7 +134,7 @@ namespace Autodesk.C4R.PAC.Core.Settings
                     _logger.Warn("The value is not correct. The default value is taken for DiskCacheLimitGB setting.");
                     // Fallback when the key is missing or not an integer; nothing is written back,
                     // so the next read repeats the warning.
-                    return 5;
+                    return SettingConstants.DefaultDiskCacheLimitGB;
                 }
             }
         }
@@ -229,10 +229,10 @@ namespace Autodesk.C4R.PAC.Core.Settings
 
             // The lower bound is checked before the upper one, so a value of 0 always reports
             // BelowMinValueException even if the drive is full.
-            if (newSizeGB < 1)
+            if (newSizeGB < SettingConstants.MinDiskCacheLimitGB)
             {
-                _logger.Warn(string.Format("Unable to set Disk Cache Limit to {0} GB due to the low boundary is {1}.", newSizeGB, 1));
-                throw new BelowMinValueException(1);
+                _logger.Warn(string.Format("Unable to set Disk Cache Limit to {0} GB due to the low boundary is {1}.", newSizeGB, SettingConstants.MinDiskCacheLimitGB));
+                throw new BelowMinValueException(SettingConstants.MinDiskCacheLimitGB);
             }
             if (newSizeGB > upperValue)
             {
@@ -277,11 +277,11 @@ namespace Autodesk.C4R.PAC.Core.Settings
             // Values that are null, non-numeric or below 1 leave the existing cap untouched; for
             // example "0" or "abc" keeps the default cap.
             if (!int.TryParse(rawValue?.ToString(), out var cloudMaxQueueDepth)
-                || cloudMaxQueueDepth < 1)
+                || cloudMaxQueueDepth < SettingConstants.MinQueueDepth)
             {
                 logger?.Warn(
                     $"PAC settings: cloud max queue depth value '{rawValue}' is invalid or below minimum " +
-                    $"1; default cap unchanged.");
+                    $"{SettingConstants.MinQueueDepth}; default cap unchanged.");
                 return;
             }
 
