@@ -68,7 +68,7 @@ namespace Autodesk.SmartMonkey.ViewModels
 
             SignOutEvent.Instance.Subscribe(this.OnSignOut);
 
-            // PMRD - 1590353 FM Filter - Activities are removed after switching project
+            // FM filter: its activities are removed after switching project
             ProjectsCollectionChangedEvent.Instance.Subscribe(OnProjectsCollectionChanged);
 
             // Only filters carrying this tag follow active-project changes, since their request
@@ -274,7 +274,7 @@ namespace Autodesk.SmartMonkey.ViewModels
             HandleProjectChangedEvent();
         }
 
-        // PMRD - 1590353 FM Filter - Activities are removed after switching project
+        // FM filter: its activities are removed after switching project
         private void OnProjectsCollectionChanged(ProjectsCollectionChangedEventArgs arg)
         {
             // A change with no project ids is ignored.
