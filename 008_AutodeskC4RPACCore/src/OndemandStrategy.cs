@@ -73,16 +73,16 @@ namespace Autodesk.C4R.PAC.Core
 
                 // Allows 2 retries after the first try. The waits are 2 s and then 5 s, because
                 // each retry adds 3 s.
-                var patternRetrani = new Incremental(2, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(3));
-                var _retryPolicy = new RetryPolicy<TransientServiceErrorDetectionStrategy>(patternRetrani);
+                var retryStrategy = new Incremental(2, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(3));
+                var retryPolicy = new RetryPolicy<TransientServiceErrorDetectionStrategy>(retryStrategy);
 
-                _retryPolicy.Retrying += (sender, args) =>
+                retryPolicy.Retrying += (sender, args) =>
                 {
                     _logger.Error($"Retry - Count: {args.CurrentRetryCount}, Delay: {args.Delay}, Exception: {args.LastException}");
                 };
 
                 ModelDataResourceMap dataResourceMap = null;
-                _retryPolicy.ExecuteAction(() =>
+                retryPolicy.ExecuteAction(() =>
                 {
                     dataResourceMap = _ondemandFetcher.BeginReadData();
                 });

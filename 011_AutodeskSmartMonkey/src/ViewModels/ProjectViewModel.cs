@@ -131,14 +131,14 @@ namespace Autodesk.SmartMonkey.ViewModels
                 if (participants == null)
                     return;
 
-                string misc = string.Empty;
-                foreach (DBAPI.MembershipDecorator model in participants)
+                string recipients = string.Empty;
+                foreach (DBAPI.MembershipDecorator member in participants)
                 {
-                    if (model.User != null && model.User.UserId != DBAPI.UserService.GetCurrentUserId())
-                        misc = misc + model.User.EmailAddress + ";";
+                    if (member.User != null && member.User.UserId != DBAPI.UserService.GetCurrentUserId())
+                        recipients = recipients + member.User.EmailAddress + ";";
                 }
 
-                this.m_emailSender.SendEmailWithAlert(misc,this.m_dispatcher);
+                this.m_emailSender.SendEmailWithAlert(recipients,this.m_dispatcher);
                 
             }
             catch (Exception ex)

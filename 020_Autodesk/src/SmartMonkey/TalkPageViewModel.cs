@@ -312,11 +312,11 @@ namespace Autodesk.SmartMonkey {
             // 12:00:00, the request starts at 11:58:30, so messages stamped slightly late by the
             // server are not missed. Repeats are filtered in OnGetLatestMessage. With no LastTime,
             // null lets the server pick the range.
-            TimeSpan TimeToDegress = new TimeSpan(0, 1, 30);
+            TimeSpan lookBack = new TimeSpan(0, 1, 30);
             DateTime? LastUpTime = null;
             if (lastTime != DateTime.MinValue)
             {
-                LastUpTime = lastTime - TimeToDegress;
+                LastUpTime = lastTime - lookBack;
             }
 
             // At most 20 messages per call.

@@ -247,10 +247,10 @@ namespace Autodesk.SmartMonkey
 
                 //播放提示音
                 System.Media.SoundPlayer soundPlayer = new System.Media.SoundPlayer();
-                string xmlfullname = new FileInfo(CommonUtilities.AssemblyFullPath).DirectoryName;
+                string assemblyDirectory = new FileInfo(CommonUtilities.AssemblyFullPath).DirectoryName;
                 // The sound file name comes from the NotificationSound app setting and is resolved
                 // against the assembly's directory.
-                string soundFile = Path.Combine(xmlfullname, CommonUtilities.AppConfiguration.AppSettings.Settings["NotificationSound"].Value);
+                string soundFile = Path.Combine(assemblyDirectory, CommonUtilities.AppConfiguration.AppSettings.Settings["NotificationSound"].Value);
                 // Only an existing .wav file is played, with the extension matched
                 // case-insensitively. Otherwise the notification shows silently.
                 if (File.Exists(soundFile) && (new FileInfo(soundFile).Extension.ToLower() == ".wav"))

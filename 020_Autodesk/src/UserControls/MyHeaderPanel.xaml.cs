@@ -272,8 +272,8 @@ namespace Autodesk.UserControls
         {
             try
             {
-                var fval = (int)value;
-                return fval > 9 ? "9+" : fval.ToString();
+                var count = (int)value;
+                return count > 9 ? "9+" : count.ToString();
             }
             catch (Exception e)
             {
