@@ -245,8 +245,8 @@ namespace SkyscraperClientHost
             }
             catch (Exception ex)
             {
-                var m1 = "Exception: " + ExceptionMessageUtility.FullMessage(ex);
-                SimpleLog.Message("SkyscraperClientHost.IsEnabled", m1, m_isDebug);
+                var exceptionMessage = "Exception: " + ExceptionMessageUtility.FullMessage(ex);
+                SimpleLog.Message("SkyscraperClientHost.IsEnabled", exceptionMessage, m_isDebug);
                 return defaultValue;
             }
 
@@ -261,14 +261,14 @@ namespace SkyscraperClientHost
 
             if (analyticsProperties != null)
             {
-                var sb0 = new System.Text.StringBuilder();
+                var properties = new System.Text.StringBuilder();
                 foreach (var k in analyticsProperties.Keys)
                 {
-                    sb0.AppendLine(k + ": " + analyticsProperties[k]);
+                    properties.AppendLine(k + ": " + analyticsProperties[k]);
                 }
 
-                var msg0 = "AnalyticsProperties:" + Environment.NewLine + sb0.ToString();
-                SimpleLog.Message("SkyscraperClientHost.LogAnalyticsRequest", msg0, m_isDebug);
+                var message = "AnalyticsProperties:" + Environment.NewLine + properties.ToString();
+                SimpleLog.Message("SkyscraperClientHost.LogAnalyticsRequest", message, m_isDebug);
             }
 
             if (!m_initialized)

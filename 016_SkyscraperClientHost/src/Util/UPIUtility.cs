@@ -38,39 +38,39 @@ namespace SkyscraperClientHost.Util
                 foreach (XElement element in itemElements)
                 {
                     IEnumerable<XElement> childElements = element.Elements();
-                    foreach (XElement XEleS in childElements)
+                    foreach (XElement keyElement in childElements)
                     {
                         // Each child of an upi_element names a key in its "value" attribute. The
                         // key's value is in the "value" attribute of the next sibling element.
-                        if (XEleS.Attributes("value").Count() != 0)
+                        if (keyElement.Attributes("value").Count() != 0)
                         {
-                            switch (XEleS.Attribute("value").Value)
+                            switch (keyElement.Attribute("value").Value)
                             {
 
                                 case "productline":
-                                    product = ((XElement)XEleS.NextNode).Attribute("value").Value;
+                                    product = ((XElement)keyElement.NextNode).Attribute("value").Value;
                                     break;
                                 case "release":
-                                    release = ((XElement)XEleS.NextNode).Attribute("value").Value;
+                                    release = ((XElement)keyElement.NextNode).Attribute("value").Value;
                                     break;
 
 
                                 case "master":
-                                    master = ((XElement)XEleS.NextNode).Attribute("value").Value;
+                                    master = ((XElement)keyElement.NextNode).Attribute("value").Value;
                                     break;
 
                                 case "build":
                                     IEnumerable<XNode> childStrings =
-    ((XElement)XEleS.NextNode).DescendantNodes();
+    ((XElement)keyElement.NextNode).DescendantNodes();
                                     // The build number is the file version of the file at the
                                     // FileAttributeReader entry's "path", relative to this
                                     // assembly's folder. If several entries match, the last one
                                     // wins.
-                                    foreach (XElement XEleString in childStrings)
+                                    foreach (XElement stringElement in childStrings)
                                     {
-                                        if (XEleString.Attribute("name").Value.Equals("FileAttributeReader"))
+                                        if (stringElement.Attribute("name").Value.Equals("FileAttributeReader"))
                                         {
-                                            build = FileVersionInfo.GetVersionInfo(Folder + "\\" + XEleString.Attribute("path").Value).FileVersion;
+                                            build = FileVersionInfo.GetVersionInfo(Folder + "\\" + stringElement.Attribute("path").Value).FileVersion;
                                         }
                                     }
                                     break;
