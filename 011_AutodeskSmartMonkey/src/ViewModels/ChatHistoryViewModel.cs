@@ -221,8 +221,8 @@ namespace Autodesk.SmartMonkey.ViewModels
                     return false;
                 }
 
-                var member1 = projectBinding.Members.FirstOrDefault(m => m.User.UserId == UserService.GetCurrentUserId());
-                if (member1 == null)
+                var myMembership = projectBinding.Members.FirstOrDefault(m => m.User.UserId == UserService.GetCurrentUserId());
+                if (myMembership == null)
                 {
                     return false;
                 }

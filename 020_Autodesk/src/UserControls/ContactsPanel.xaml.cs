@@ -1140,13 +1140,13 @@ namespace Autodesk.UserControls
                                 var content = brd.Child as ContentPresenter;
                                 if (content != null)
                                 {
-                                    ListBox list1 = (ListBox)content.ContentTemplate.FindName("categoryMemberList", content);
-                                    if (list1 != null && list1.SelectedItem != null)
+                                    ListBox memberList = (ListBox)content.ContentTemplate.FindName("categoryMemberList", content);
+                                    if (memberList != null && memberList.SelectedItem != null)
                                     {
-                                        var contact1 = list1.SelectedItem as ContactDecorator;
-                                        if (contact1 != null && contact1.User.UserId != contact.User.UserId)
+                                        var selectedContact = memberList.SelectedItem as ContactDecorator;
+                                        if (selectedContact != null && selectedContact.User.UserId != contact.User.UserId)
                                         {
-                                            list1.UnselectAll();
+                                            memberList.UnselectAll();
                                         }
                                     }
                                 }

@@ -79,9 +79,9 @@ namespace Autodesk.UserControls
                 if (source != null)
                 {
                     IntPtr handleWnd = source.Handle;
-                    WindowInteropHelper window2 = new WindowInteropHelper(SmartMonkeyMessageBox);
+                    WindowInteropHelper ownerHelper = new WindowInteropHelper(SmartMonkeyMessageBox);
                     // A Win32 owner keeps the dialog modal and above the host window.
-                    window2.Owner = handleWnd;
+                    ownerHelper.Owner = handleWnd;
 
                     Rect lpRect = new Rect();
                     // Screen pixels must be scaled to WPF units before centring.

@@ -1205,10 +1205,10 @@ namespace Autodesk.UserControls
             imageMessage.IsLoading = true;
             Task.Factory.StartNew(() =>
             {
-                var re = RestfulAPI.RedownloadFile(imageMessage.ImagePath);
-                var re_status = re ? SendOrSaveStatus.SavingSuccess : SendOrSaveStatus.DownloadError;
+                var downloaded = RestfulAPI.RedownloadFile(imageMessage.ImagePath);
+                var status = downloaded ? SendOrSaveStatus.SavingSuccess : SendOrSaveStatus.DownloadError;
 
-                imageMessage.NotifyFinishLoading(re_status);
+                imageMessage.NotifyFinishLoading(status);
             });
         }
 

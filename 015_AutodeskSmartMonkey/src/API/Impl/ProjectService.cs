@@ -277,7 +277,7 @@ namespace Autodesk.SmartMonkey.API.Impl
                                 {
                                     // Profiles lacking BasicInfo are skipped, since every field
                                     // but the account id comes from it.
-                                    var pus = from x in ut.Result.Members.Profiles.Where(x => (x.BasicInfo != null))
+                                    var profileUsers = from x in ut.Result.Members.Profiles.Where(x => (x.BasicInfo != null))
                                               select new A360User()
                                               {
                                                   A360Id = x.AccountId,
@@ -287,7 +287,7 @@ namespace Autodesk.SmartMonkey.API.Impl
                                               };
                                     // Profiles without an Autodesk id are dropped, because users
                                     // are matched and synchronised by that id.
-                                    projectDTO.Members = pus.Where(x => !string.IsNullOrEmpty(x.AutodeskId));
+                                    projectDTO.Members = profileUsers.Where(x => !string.IsNullOrEmpty(x.AutodeskId));
                                 }
                                 else
                                 {
@@ -422,11 +422,11 @@ namespace Autodesk.SmartMonkey.API.Impl
                 {
                     // The first A360 member with the same Autodesk id supplies the missing display
                     // name and contact info.
-                    UserDTO a36user = a360Users.FirstOrDefault(x => x.AutodeskID == u.AutodeskID);
-                    if (a36user != null)
+                    UserDTO a360User = a360Users.FirstOrDefault(x => x.AutodeskID == u.AutodeskID);
+                    if (a360User != null)
                     {
-                        u.DisplayName = a36user.DisplayName;
-                        u.ContactInfo = a36user.ContactInfo;
+                        u.DisplayName = a360User.DisplayName;
+                        u.ContactInfo = a360User.ContactInfo;
                     }
                 }
                 // Keep the existing model name unless the user's model id resolves in the mapping
