@@ -593,8 +593,7 @@ namespace Autodesk.SmartMonkey.DB
 
             if (mdci.UsersDataCache != null)
             {
-                UserDataBindingDecorator p1 = mdci.UsersDataCache.Get(objectId, null);
-                return p1;
+                return mdci.UsersDataCache.Get(objectId, null);
             }
 
             return null;

@@ -403,8 +403,7 @@ namespace Autodesk.SmartMonkey.DBAPI
                 // The resource text receives the private message type word and the sender name as
                 // format arguments 0 and 1. It must contain no placeholder beyond index 1, or
                 // string.Format throws a FormatException.
-                string pattern = string.Format(Autodesk.SmartMonkey.Resources.Resources.MessageNotificationText, Autodesk.SmartMonkey.Resources.Resources.MessageTypePrivate, FromName);
-                return pattern;
+                return string.Format(Autodesk.SmartMonkey.Resources.Resources.MessageNotificationText, Autodesk.SmartMonkey.Resources.Resources.MessageTypePrivate, FromName);
             }
         }
 
@@ -421,8 +420,7 @@ namespace Autodesk.SmartMonkey.DBAPI
             {
                 // Uses the same resource as private messages but passes the group type word. This
                 // keeps both alert kinds in one localized sentence shape.
-                string pattern = string.Format(Autodesk.SmartMonkey.Resources.Resources.MessageNotificationText, Autodesk.SmartMonkey.Resources.Resources.MessageTypeGroup, FromName);
-                return pattern;
+                return string.Format(Autodesk.SmartMonkey.Resources.Resources.MessageNotificationText, Autodesk.SmartMonkey.Resources.Resources.MessageTypeGroup, FromName);
             }
         }
 

@@ -102,8 +102,7 @@ namespace Autodesk.SmartMonkey.BinderValueConverter
         {
             var number = (int) value;
             // Example: 5 becomes " (5)", with the leading space for appending to a label.
-            var str = string.Format(" ({0})", number);
-            return str;
+            return string.Format(" ({0})", number);
         }
     }
 
