@@ -6,8 +6,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+
+// The typed REST client layer's retry extensions copy content with BufferContentAsync too.
+[assembly: InternalsVisibleTo("Autodesk.Dorvanex.Net")]
 
 namespace Autodesk.Dorvanex.Http
 {
@@ -798,7 +802,7 @@ namespace Autodesk.Dorvanex.Http
         /// Reads the caller's content once and returns a factory of copies with the same headers,
         /// since a sent content can't be sent again.
         /// </summary>
-        private static async Task<Func<HttpContent>> BufferContentAsync(HttpContent content)
+        internal static async Task<Func<HttpContent>> BufferContentAsync(HttpContent content)
         {
             if (content == null)
             {

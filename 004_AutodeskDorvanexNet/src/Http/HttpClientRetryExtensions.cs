@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Threading;
@@ -125,7 +124,7 @@ namespace Autodesk.Dorvanex.Net.Http
         /// </summary>
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(this HttpClient client, Uri requestUri, HttpContent content, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
@@ -144,7 +143,7 @@ namespace Autodesk.Dorvanex.Net.Http
         /// </summary>
         public static async Task<HttpResponseMessage> PatchWithRetryAsync(this HttpClient client, Uri requestUri, HttpContent content, RetryOptions retryOptions, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
@@ -259,7 +258,7 @@ namespace Autodesk.Dorvanex.Net.Http
             HttpContent content,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
@@ -277,7 +276,7 @@ namespace Autodesk.Dorvanex.Net.Http
             RetryOptions retryOptions,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
@@ -362,7 +361,7 @@ namespace Autodesk.Dorvanex.Net.Http
             HttpContent content,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 RetryOptions.Default,
                 cancellationToken,
@@ -380,7 +379,7 @@ namespace Autodesk.Dorvanex.Net.Http
             RetryOptions retryOptions,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var createContent = await BufferContentAsync(content).ConfigureAwait(false);
+            var createContent = await Autodesk.Dorvanex.Http.HttpClientRetryExtensions.BufferContentAsync(content).ConfigureAwait(false);
             return await SendRequestAsync(
                 retryOptions,
                 cancellationToken,
@@ -692,29 +691,6 @@ namespace Autodesk.Dorvanex.Net.Http
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// Reads the caller's content once and returns a factory of copies with the same headers,
-        /// since a sent content can't be sent again.
-        /// </summary>
-        private static async Task<Func<HttpContent>> BufferContentAsync(HttpContent content)
-        {
-            if (content == null)
-            {
-                return () => null;
-            }
-            var body = await content.ReadAsByteArrayAsync().ConfigureAwait(false);
-            var headers = content.Headers.ToList();
-            return () =>
-            {
-                var copy = new ByteArrayContent(body);
-                foreach (var header in headers)
-                {
-                    copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                }
-                return copy;
-            };
         }
 
         private static JsonMediaTypeFormatter CreateDefaultJsonFormatter()
