@@ -336,7 +336,7 @@ namespace Autodesk.Dorvanex.Net
 
         token.ErrorResponse = await responseMessage.Content
           .ReadAsAsync<TokenErrorResponse>()
-          .ConfigureAwait(false);
+          .ConfigureAwait(false) ?? new TokenErrorResponse();
 
         if (token.ErrorResponse.ErrorCode == null)
         {

@@ -63,5 +63,18 @@ namespace Autodesk.Dorvanex.Net.Tests
                 Assert.Equal("client_id=client&client_secret=client+secret&grant_type=client_credentials", server.Hits[0].Body);
             }
         }
+
+        [Fact]
+        public async Task ARefusalWithNoBodyIsAnUnknownError()
+        {
+            MakeLocalCertificate();
+            using (new LocalServer((hit, i) => (401, ""), "https://127.0.0.1:443/"))
+            {
+                var token = await new OAuthManager("127.0.0.1", "client", "wrong secret").GetOAuth2AccessToken();
+
+                Assert.Equal(System.Net.HttpStatusCode.Unauthorized, token.StatusCode);
+                Assert.Equal("UNKNOWN", token.ErrorResponse.ErrorCode);
+            }
+        }
     }
 }
